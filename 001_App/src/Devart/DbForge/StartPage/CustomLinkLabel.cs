@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace Devart.DbForge.StartPage {
+  /// <summary>
+  /// Represents a label control that can display hyperlinks. 
+  /// </summary>
+  public class CustomLinkLabel : CustomLabel {
+    #region Fields
+    private Color linkColor;
+    private Color focusedLinkColor;
+    private Color pressedLinkColor;
+    private EventHandler linkClicked;
+    #endregion Fields
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="CustomLinkLabel"/> class.
+    /// </summary>
+    public CustomLinkLabel() {
+      // Only LinkColor gets a default; the focused and pressed colours stay empty until set.
+      this.LinkColor = Color.FromArgb(82, 127, 189);
+    }
+
+    #region Style Properties
+
+    /// <summary>
+    /// Gets or sets the color that will be used to display unvisited links.
+    /// </summary>
+    public Color LinkColor {
+      get { return linkColor; }
+      set { linkColor = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets the color that will be used to display a focused link.
+    /// </summary>
+    public Color FocusedLinkColor {
+      get { return focusedLinkColor; }
+      set { focusedLinkColor = value; }
+    }
+
+
+    /// <summary>
+    /// Gets or sets the color that will be used to display a pressed link.
+    /// </summary>
+    public Color PressedLinkColor {
+      get { return pressedLinkColor; }
+      set { pressedLinkColor = value; }
+    }
+
+    #endregion Style Properties
+
+    protected override void OnMouseDown(MouseEventArgs e) {
+      base.OnMouseDown(e);
+    }
+
+    protected override void OnMouseUp(MouseEventArgs e) {
+      base.OnMouseUp(e);
+      // Fires on every mouse-up over the control, for any button and even if the press started
+      // elsewhere.
+      if (linkClicked != null)
+        linkClicked(this, EventArgs.Empty);
+    }
+
+    /// <summary>Occurs when a <see cref="CustomLinkLabel">CustomLinkLabel</see> is clicked.</summary>
+    public event EventHandler LinkClicked {
+      // Same compare-and-swap loop as the other events, so concurrent subscribers are never lost.
+      add {
+        EventHandler handler = this.linkClicked;
+        EventHandler assumed;
+        do {
+          assumed = handler;
+          EventHandler combined = (EventHandler) Delegate.Combine(assumed, value);
+          handler = System.Threading.Interlocked.CompareExchange(ref this.linkClicked, combined, assumed);
+        } while (handler != assumed);
+      }
+      remove {
+        EventHandler handler = this.linkClicked;
+        EventHandler assumed;
+        do {
+          assumed = handler;
+          EventHandler removed = (EventHandler) Delegate.Remove(assumed, value);
+          handler = System.Threading.Interlocked.CompareExchange(ref this.linkClicked, removed, assumed);
+        } while (handler != assumed);
+      }
+    }
+  }
+}

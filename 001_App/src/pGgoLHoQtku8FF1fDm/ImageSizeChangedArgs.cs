@@ -1,0 +1,25 @@
+using System;
+using kAWbawpGBuufnFDJJD;
+
+namespace pGgoLHoQtku8FF1fDm;
+
+/// <summary>
+/// Carries whether ApplyImage changed the panel's size.
+/// </summary>
+internal class ImageSizeChangedArgs : EventArgs
+{
+	private ImageSizeState state;
+
+	public ImageSizeChangedArgs(ImageSizeState e)
+	{
+		state = e;
+	}
+
+	public ImageSizeState Properties
+	{
+		get
+		{
+			return state;
+		}
+	}
+}

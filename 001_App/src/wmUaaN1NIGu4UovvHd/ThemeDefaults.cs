@@ -1,0 +1,23 @@
+using System.Drawing;
+using Devart.Shell;
+using Styling;
+using wmUaaN1NIGu4UovvHd;
+
+namespace wmUaaN1NIGu4UovvHd;
+
+/// <summary>
+/// Default text colours and interface fonts; fields are public and mutable.
+/// </summary>
+internal sealed class ThemeDefaults : ListStyle
+{
+	public Color TextColor = Color.FromArgb(0, 0, 0);
+
+	/// <summary>
+	/// Grey used for secondary text.
+	/// </summary>
+	public Color MutedTextColor = Color.FromArgb(88, 88, 88);
+
+	public Font UiFont = VisualStyleConstants.FontUI;
+
+	public Font UiBoldFont = VisualStyleConstants.FontUIBold;
+}
