@@ -48,7 +48,7 @@ namespace Devart.DbForge.SqlComplete.AddIn {
          return Assembly.Load(fullName);
       }
 
-      public static void AddEventHandler(object instance, string eventName, Delegate handler) {
+      public static void AddEventHandler(this object instance, string eventName, Delegate handler) {
          EventInfo eventInfo = null;
 
          Type type = instance.GetType();
@@ -68,7 +68,8 @@ namespace Devart.DbForge.SqlComplete.AddIn {
          if (eventInfo == null)
             throw new MissingMemberException(string.Format("The event '{0}' could not be found.", eventName));
 
-         eventInfo.AddEventHandler(instance, handler);
+         // EventInfo.AddEventHandler takes public add accessors only.
+         eventInfo.GetAddMethod(true).Invoke(instance, new object[] { handler });
       }
 
       public static T GetService<T>(DTE2 application) {
@@ -123,7 +124,7 @@ namespace Devart.DbForge.SqlComplete.AddIn {
          Invoke<object>(null, type, methodName, null, parameters);
       }
 
-      public static T Get<T>(object instance, string memberName) {
+      public static T Get<T>(this object instance, string memberName) {
          return Get<T>(instance, null, memberName);
       }
 

@@ -4,11 +4,12 @@ namespace Devart.DbForge.SqlServer.AddIn{
     /// </summary>
     public enum MSSMSVersion{
         None,
-        MSSMS2005,
-        MSSMS2005SP2,
-        MSSMS2008,
-        MSSMS2008R2,
-        MSSMS2012,
-        MSSMS2014
+        SSMS2005,
+        SSMS2005SP1,
+        SSMS2005SP2,
+        SSMS2008,
+        SSMS2008R2,
+        SSMS2012,
+        SSMS2014
     }
 }
