@@ -1,6 +1,5 @@
 using Devart.Shell;
 using System.Windows;
-using Devart.WinForms;
 using Microsoft.SqlServer.Management.UI.VSIntegration;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
 using System.Data.SqlClient;

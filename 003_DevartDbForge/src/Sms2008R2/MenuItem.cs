@@ -86,6 +86,11 @@ namespace Devart.DbForge.Sms2008R2
             }
         }
 
+        public string Name
+        {
+            get { return text; }
+        }
+
         public string MatchPattern
         {
             get

@@ -1,7 +1,4 @@
-using Devart.Common;
-using Devart.DbForge.Interfaces;
 using Devart.DbForge.SqlComplete.AddIn;
-using Devart.DbForge.SqlQuery.AddIn;
 using Devart.DbForge.SqlServer.AddIn;
 using Devart.DbForge.Vs;
 using Devart.Shell;

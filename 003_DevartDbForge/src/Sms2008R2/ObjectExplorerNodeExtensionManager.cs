@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer;
 using System.Runtime.InteropServices;
 using System.Drawing;
-using Devart.DbForge.WinForms;
 using Devart.Shell;
 using Devart.DbForge.SqlServer.AddIn;
 

@@ -16,6 +16,8 @@ namespace Devart.DbForge.MSSMS.AddIn
         public IocContainerWrapper()
         {
             container = new Container();
+            // Services that take the container itself, such as the node extension manager, get this wrapper.
+            container.Add(typeof(IIocContainer), this);
         }
 
         #region IIocContainer Members

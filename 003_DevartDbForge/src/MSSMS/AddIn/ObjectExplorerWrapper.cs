@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using Descriptors = Devart.DbForge.SqlServer.AddIn.SqlServer.Descriptors;
 using Devart.DbForge.Vs;
 using Devart.DbForge.SqlServer.AddIn;
 using EnvDTE80;
-using Devart.DbForge.Interfaces;
 using Devart.DbForge.SqlServer.AddIn.Interfaces;
 
 namespace Devart.DbForge.MSSMS.AddIn

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Devart.DbForge.Vs;
 using System.Data.Common;
-using Descriptors = Devart.DbForge.SqlServer.AddIn.SqlServer.Descriptors;
 using EnvDTE;
 using System.Reflection;
 using Devart.DbForge.SqlServer.AddIn;

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Extensibility;
+using SqlStudio;
+
+namespace Tests.AddIn {
+   /// <summary>
+   /// Starts the SSMS stand-in host with its servers.xml and loads the built add-in from its own folder.
+   /// </summary>
+   static class Ssms {
+      public static readonly string AddInPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+         "../../../002_DevartDbForge/bin/Debug/Devart.DbForge.DataGeneration.SqlServer.AddIn.dll"));
+
+      public static HostWindow Start() {
+         var host = new HostWindow(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "servers.xml"));
+         host.Show();
+         Application.DoEvents();
+         return host;
+      }
+
+      public static IDTExtensibility2 StartWithAddIn(out HostWindow host) {
+         host = Start();
+         return host.LoadAddIn(AddInPath);
+      }
+
+      /// <summary>
+      /// Expands the path of node texts ("localhost/Databases/Sales") and selects its last node.
+      /// </summary>
+      public static TreeNode Select(HostWindow host, string path) {
+         TreeNodeCollection nodes = host.Tree.Nodes;
+         TreeNode node = null;
+         foreach (string text in path.Split('/')) {
+            if (node != null)
+               node.Expand();
+            node = nodes.Cast<TreeNode>().Single(n => n.Text == text);
+            nodes = node.Nodes;
+         }
+         host.Tree.SelectedNode = node;
+         return node;
+      }
+
+      public static void Close(HostWindow host) {
+         host.Close();
+         host.Dispose();
+      }
+   }
+}
