@@ -4,6 +4,8 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build DevartDbForge.sln -nologo -v q || exit 1
+export MONO_CONFIG
+MONO_CONFIG=$(stubs/ComActivation/setup.sh) || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 xvfb-run -a mono "$runner" tests/bin/Debug/Tests.dll 2>&1 | tee "$log"

@@ -41,8 +41,11 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
                 string name = (string)server.Attribute("name");
                 SqlConnectionInfo connection = new SqlConnectionInfo(name);
                 connection.UseIntegratedSecurity = server.Attribute("user") == null;
-                connection.UserName = (string)server.Attribute("user");
-                connection.Password = (string)server.Attribute("password");
+                if (!connection.UseIntegratedSecurity)
+                {
+                    connection.UserName = (string)server.Attribute("user");
+                    connection.Password = (string)server.Attribute("password");
+                }
                 connection.ConnectionTimeout = (int?)server.Attribute("connectTimeout") ?? 2;
 
                 NodeInformation info = new NodeInformation(Urn("Server", name), name, null, connection);

@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using EnvDTE;
 using EnvDTE80;
 using Extensibility;
+using Microsoft.SqlServer.Management.Sdk.Sfc;
 using Microsoft.SqlServer.Management.Smo.RegSvrEnum;
 using Microsoft.SqlServer.Management.UI.VSIntegration;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
@@ -37,6 +38,8 @@ namespace SqlStudio
 
         public HostWindow(string serversFile)
         {
+            // SSMS runs with SMO loaded; the add-in looks its Urn type up among the loaded assemblies.
+            GC.KeepAlive(typeof(Urn));
             Text = "SQL Server Management Studio";
             Width = 1000;
             Height = 700;

@@ -13,6 +13,10 @@ namespace Tests.AddIn {
       public static readonly string AddInPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
          "../../../002_DevartDbForge/bin/Debug/Devart.DbForge.DataGeneration.SqlServer.AddIn.dll"));
 
+      static Ssms() {
+         ComActivation.ClassRegistry.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry.xml"));
+      }
+
       public static HostWindow Start() {
          var host = new HostWindow(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "servers.xml"));
          host.Show();
@@ -39,6 +43,19 @@ namespace Tests.AddIn {
          }
          host.Tree.SelectedNode = node;
          return node;
+      }
+
+      /// <summary>
+      /// Clicks a context-menu item of the selected node, given as "Data Generation/New Data Generation...".
+      /// </summary>
+      public static void Click(HostWindow host, string menuPath) {
+         ToolStripItemCollection items = host.ContextMenuFor(host.Tree.SelectedNode).Items;
+         ToolStripItem item = null;
+         foreach (string text in menuPath.Split('/')) {
+            item = items.Cast<ToolStripItem>().Single(i => i.Text == text);
+            items = (item as ToolStripMenuItem)?.DropDownItems;
+         }
+         item.PerformClick();
       }
 
       public static void Close(HostWindow host) {

@@ -1,7 +1,9 @@
 using System;
 using EnvDTE80;
 using Extensibility;
+using Devart.DbForge.SqlServer.AddIn;
 using Devart.DbForge.Vs;
+using Devart.Shell;
 
 namespace Devart.DbForge.MSSMS.AddIn
 {
@@ -23,6 +25,8 @@ namespace Devart.DbForge.MSSMS.AddIn
             ServicesSupplier.Dte = DTE;
             Connected = true;
             OnConnectionRoutine();
+            // Tool windows are created for this add-in in this host; the manager must know both first.
+            Container.Resolve<IToolWindowManager>().Initialize(AddInInstance, DTE);
         }
     }
 }
