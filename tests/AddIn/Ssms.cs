@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -56,6 +58,17 @@ namespace Tests.AddIn {
             items = (item as ToolStripMenuItem)?.DropDownItems;
          }
          item.PerformClick();
+      }
+
+      /// <summary>
+      /// Runs the UI thread's messages until the condition holds (at most ten seconds).
+      /// </summary>
+      public static void Pump(Func<bool> until) {
+         var watch = Stopwatch.StartNew();
+         while (!until() && watch.Elapsed < TimeSpan.FromSeconds(10)) {
+            Application.DoEvents();
+            Thread.Sleep(5);
+         }
       }
 
       public static void Close(HostWindow host) {
