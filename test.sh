@@ -8,7 +8,7 @@ export MONO_CONFIG
 MONO_CONFIG=$(stubs/ComActivation/setup.sh) || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
-xvfb-run -a mono "$runner" tests/bin/Debug/Tests.dll 2>&1 | tee "$log"
+xvfb-run -a mono "$runner" tests/bin/Debug/Tests.dll -noshadow 2>&1 | tee "$log"
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$log" | tail -n 1)
 rm -f "$log"
 [ -n "$summary" ] || { echo "0 passed, 1 failed"; exit 1; }

@@ -9,11 +9,10 @@ using SqlStudio;
 
 namespace Tests.AddIn {
    /// <summary>
-   /// Starts the SSMS stand-in host with its servers.xml and loads the built add-in from its own folder.
+   /// Starts the SSMS stand-in host with its servers.xml and loads the add-in, built with its SSMS library beside it.
    /// </summary>
    static class Ssms {
-      public static readonly string AddInPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-         "../../../002_DevartDbForge/bin/Debug/Devart.DbForge.DataGeneration.SqlServer.AddIn.dll"));
+      public static readonly string AddInPath = typeof(Devart.DbForge.DataGeneration.SqlServer.AddIn.Connect).Assembly.Location;
 
       static Ssms() {
          ComActivation.ClassRegistry.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry.xml"));

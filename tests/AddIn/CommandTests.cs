@@ -1,0 +1,37 @@
+using System;
+using Devart.DbForge.DataGeneration.SqlServer.AddIn;
+using EnvDTE;
+using Xunit;
+
+namespace Tests.AddIn {
+   public class CommandTests {
+      class CancellingConnect : Connect {
+         protected override bool CommandExecute(string cmdName, vsCommandExecOption executeOption) {
+            if (cmdName == "Cancel")
+               throw new OperationCanceledException();
+            return base.CommandExecute(cmdName, executeOption);
+         }
+      }
+
+      [Fact]
+      public void ExecReportsHandledFromCommandExecuteAndSwallowsCancellation() {
+         var connect = new CancellingConnect();
+         object varIn = null, varOut = null;
+         bool handled = true;
+         connect.Exec("Other", vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
+         Assert.False(handled);
+         handled = true;
+         connect.Exec("Cancel", vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
+         Assert.True(handled);
+      }
+
+      [Fact]
+      public void TheAddInDescribesItself() {
+         EnvDTE.AddIn addIn = new Connect();
+         Assert.Equal("Devart.DbForge.DataGeneration.SqlServer.AddIn.Connect", addIn.ProgID);
+         Assert.Equal("71bf773d-c623-489b-a7cc-4fb4584571b9", addIn.Guid);
+         Assert.Equal("Data Generation add-in 1.0.0", addIn.Name);
+         Assert.Equal("Generates data for a database selected in Object Explorer.", addIn.Description);
+      }
+   }
+}
