@@ -8,9 +8,9 @@ using Devart.Shell.Common.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 
-internal sealed class TopicListBox : OwnerDrawListBase, IContentPanel
+internal sealed class TopicListBox : OwnerDrawListBase, IRecentFilesView
 {
-  private PanelFrame frame;
+  private BackgroundFrame frame;
   private Font defaultBoldFont, defaultFont;
   private SolidBrush blue, black;
   private float pointsWidth;
@@ -74,7 +74,7 @@ internal sealed class TopicListBox : OwnerDrawListBase, IContentPanel
     }
   }
 
-  public PanelFrame Frame {
+  public BackgroundFrame Frame {
     get {
       return frame;
     }

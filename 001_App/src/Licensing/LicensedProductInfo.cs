@@ -14,6 +14,8 @@ namespace Licensing
     internal class LicensedProductInfo : IProductInfo, ILaysenseInfo
     {
         private static object[] licenseState;
+        // Marks licenseState for LicenseGuard, which finds the state beside a static uint of this value.
+        private static uint licenseStateMarker = 1235u + 4058173169u;
 
         protected string Edition;
 

@@ -9,11 +9,6 @@ namespace RecentFiles
 	using DevExpress.XtraEditors;
 	using DevExpress.XtraEditors.Controls;
 	using Devart.Shell;
-	using l12d2WYb9XbXkjSiE3;
-	using sJxSoM4lY6R7DAj1QC;
-	using rpCY4XRaQinWpTBmEEw;
-	using CRV6fXrvV5I5IjpWpZ;
-	using coq3luRvSIoITCsqY3N;
 	internal sealed partial class RecentFilesListBox : ActionListBox, IRecentFilesView
 	{
 		public event EventHandler ContentResized;
@@ -32,7 +27,7 @@ namespace RecentFiles
 		{
 			if (null == innerStyle)
 				innerStyle = new ListStyle();
-			listStyle = innerStyle;
+			Style = innerStyle;
 			if (nodeConstructor == null)
 				nodeConstructor = new ItemFactory(CreateItem);
 			itemFactory = nodeConstructor;

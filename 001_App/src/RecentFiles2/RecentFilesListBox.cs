@@ -1,6 +1,5 @@
 namespace RecentFiles2
 {
-	using coq3luRvSIoITCsqY3N;
 	using DevExpress.XtraEditors;
 	using DevExpress.XtraEditors.Controls;
 	using Devart.DbForge;
@@ -8,8 +7,6 @@ namespace RecentFiles2
 	using Devart.Shell;
 	using Devart.Shell.Common;
 	using Devart.Shell.Common.Utils;
-	using rpCY4XRaQinWpTBmEEw;
-	using sJxSoM4lY6R7DAj1QC;
 	using System;
 	using System.Collections.Generic;
 	using System.Data.Common;

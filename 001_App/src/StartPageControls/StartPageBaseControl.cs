@@ -7,13 +7,9 @@ using System.Windows.Forms;
 using Devart.Common;
 using Devart.Shell;
 using App.Controls;
-using coq3luRvSIoITCsqY3N;
 using Devart.Shell.Common.Utils;
 using Devart.Shell.Controls;
-using Devart.Shell.ServiceManager;
-using rpCY4XRaQinWpTBmEEw;
-using Devart.Shell.Resources;
-using wtGIsn5IeZHyy4QgYi;
+using static Devart.Shell.ServiceManager;
 using System.Windows.Forms.VisualStyles;
 
 namespace StartPageControls

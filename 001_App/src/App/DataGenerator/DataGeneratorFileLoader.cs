@@ -8,6 +8,7 @@ using Devart.Shell;
 using Devart.Shell.Common;
 using Devart.Shell.Common.Utils;
 using RecentFiles2;
+using wmUaaN1NIGu4UovvHd;
 
 namespace App.DataGenerator
 {
@@ -26,16 +27,18 @@ namespace App.DataGenerator
 		protected override RecentFileItem LoadFileInfo(string e)
 		{
 			RecentFileItem item = new RecentFileItem();
-			item.SetFullPath(e);
-			item.SetFileName(Path.GetFileName(e));
-			item.SetDirectory(Path.GetDirectoryName(e));
-			item.SetModified(File.GetLastWriteTime(e).ToString());
-			item.SetDescription(" ");
-			item.SetProductName("            dbForge");
-			item.SetStorageType(StorageType.File);
-			item.SetExtraInfo(" ");
-			// This overwrites the placeholder description set above.
-			item.SetDescription("Data Generator");
+			// The project is one side of the item (the data generator) and its database the other.
+			item.FullPath = e;
+			item.Name = Path.GetFileName(e);
+			item.Description = Path.GetDirectoryName(e);
+			item.LastModified = File.GetLastWriteTime(e).ToString();
+			item.SourceCaption = " ";
+			item.SourceLocation = "            dbForge";
+			item.SourceType = StorageType.Type;
+			item.TargetType = StorageType.Database;
+			item.SourceSchemaName = " ";
+			// This overwrites the placeholder caption set above.
+			item.SourceCaption = "Data Generator";
 
 			XmlReader settingsReader = null;
 			XmlTextReader reader = null;
@@ -93,11 +96,11 @@ namespace App.DataGenerator
 				}
 				else if (reader.Name == "CategoryId")
 				{
-					item.SetCategoryId(new Guid(reader.ReadString()));
+					item.TargetCategoryId = new Guid(reader.ReadString());
 				}
 				else if (reader.Name == "DatabaseName")
 				{
-					item.SetDatabase(reader.ReadString());
+					item.TargetSchemaName = reader.ReadString();
 				}
 			}
 			// Category and database are already stored on the item even when this throws and the
@@ -154,7 +157,7 @@ namespace App.DataGenerator
 				// Appends the port when given, for example "db1" plus port 3306 gives "db1:3306".
 				if (builder.TryGetValue("Port", out port))
 					address += string.Format(":{0}", port);
-				item.SetServer(address);
+				item.TargetLocation = address;
 			}
 			catch (ArgumentException ex)
 			{

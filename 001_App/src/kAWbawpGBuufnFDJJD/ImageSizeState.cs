@@ -1,0 +1,10 @@
+namespace kAWbawpGBuufnFDJJD;
+
+/// <summary>
+/// Whether fitting a panel to a new image changed its width or height.
+/// </summary>
+internal enum ImageSizeState
+{
+	Unchanged,
+	Changed
+}
