@@ -29,11 +29,18 @@ namespace Devart.Shell.Common.Utils
         }
 
         /// <summary>
-        /// Opens the link in the system's browser.
+        /// Opens the link in the system's browser; where none is installed, says so.
         /// </summary>
         public static void OpenLinkNewWindow(string url)
         {
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            try
+            {
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                ServiceManager.Messages.ShowError(null, "No program opens {0}: {1}", url, e.Message);
+            }
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Devart.Shell;
@@ -43,20 +46,20 @@ namespace Tests.App {
       /// Runs the calling test method in the application's domain and returns true; inside that
       /// domain it returns false, so the test body runs there.
       /// </summary>
-      public static bool Run(object test, [CallerMemberName] string method = null) {
+      public static bool Run(object test, object[] arguments = null, [CallerMemberName] string method = null) {
          if (AppDomain.CurrentDomain.FriendlyName == DomainName)
             return false;
          var runner = (InApp)Domain().CreateInstanceAndUnwrap(typeof(InApp).Assembly.FullName, typeof(InApp).FullName);
-         string failure = runner.Invoke(test.GetType().FullName, method);
+         string failure = runner.Invoke(test.GetType().FullName, method, arguments);
          if (failure != null)
             throw new XunitException(failure);
          return true;
       }
 
-      public string Invoke(string typeName, string method) {
+      public string Invoke(string typeName, string method, object[] arguments) {
          object test = Activator.CreateInstance(typeof(InApp).Assembly.GetType(typeName));
          try {
-            test.GetType().GetMethod(method).Invoke(test, null);
+            test.GetType().GetMethod(method).Invoke(test, arguments);
             return null;
          }
          catch (TargetInvocationException e) {
@@ -76,13 +79,13 @@ namespace Tests.App {
       public readonly string Folder = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
       public readonly StudioShell Shell;
 
-      public TestShell(string extraSettings = "", int mruItemsCount = 10) {
+      public TestShell(string extraSettings = "", string startupAction = "ShowStartPage", int mruItemsCount = 10) {
          Directory.CreateDirectory(Folder);
          File.WriteAllText(Path.Combine(Folder, "shell.xml"), "<shell><recentFiles file='recent.txt'/>"
-            + "<option group='Shell' name='StartupAction' type='Devart.Shell.StartupAction, Devart.Shell' value='ShowStartPage'/>"
+            + "<option group='Shell' name='StartupAction' type='Devart.Shell.StartupAction, Devart.Shell' value='" + startupAction + "'/>"
             + "<option group='Shell' name='MruItemsCount' type='System.Int32' value='" + mruItemsCount + "'/>"
             + "<provider name='SqlServer'/><category id='6F2B9E14-3C7A-4D85-A1E0-92B4C5D7E836' name='Test data'/>"
-            + extraSettings + "</shell>");
+            + "<connection>Data Source=localhost;User ID=sa;Password=secret</connection>" + extraSettings + "</shell>");
          Shell = new StudioShell(Path.Combine(Folder, "shell.xml"));
          Shell.ProductInfo = new Licensing.LicensedProductInfo();
          Shell.ErrorHandler = new ErrorReporting.ErrorReportHandler();
@@ -90,9 +93,50 @@ namespace Tests.App {
 
       public string RecentList => Path.Combine(Folder, "recent.txt");
 
+      /// <summary>
+      /// Opens the application behind the check and shows the shell window.
+      /// </summary>
+      internal StartPageControls.StartPage Open() {
+         var page = global::App.Program.Open(Shell);
+         Shell.Window.Show();
+         Ui.Pump();
+         return page;
+      }
+
       public void Dispose() {
          Shell.Dispose();
          Directory.Delete(Folder, true);
       }
+   }
+}
+
+namespace Tests.App {
+   static class Ui {
+      /// <summary>
+      /// Runs the UI thread's pending messages, then until the condition holds (ten seconds at most).
+      /// </summary>
+      public static void Pump(Func<bool> until = null) {
+         var end = DateTime.Now.AddSeconds(10);
+         do {
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(5);
+         } while (until != null && !until() && DateTime.Now < end);
+         Application.DoEvents();
+      }
+
+      /// <summary>
+      /// The open window with that title.
+      /// </summary>
+      public static Form Window(string text) => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == text);
+
+      public static string Message() => Window("Error")?.Controls.OfType<Label>().Single().Text;
+
+      public static void CloseMessages() {
+         foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Error" || f.Text == "New Connection").ToList())
+            form.Close();
+      }
+
+      public static void Click(Control control, Point point, string handler = "OnMouseClick") =>
+         Devart.DbForge.SqlComplete.AddIn.ReflectionUtils.InvokeVoid(control, handler, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
    }
 }

@@ -1,0 +1,227 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using App.Controls;
+using App.Menus;
+using Devart.DbForge;
+using Devart.DbForge.SqlComplete.AddIn;
+using Devart.DbForge.StartPage;
+using Devart.Shell;
+using ImageControls;
+using kAWbawpGBuufnFDJJD;
+using lhNEXE7q6RClEEFwW7;
+using pGgoLHoQtku8FF1fDm;
+using Xunit;
+
+namespace Tests.App {
+   public class MenuPanelTests {
+      static Bitmap Filled(int width, int height, Color color) {
+         var image = new Bitmap(width, height);
+         using (var g = Graphics.FromImage(image))
+            g.Clear(color);
+         return image;
+      }
+
+      [Fact]
+      public void ItemsForKnownCommandsAreLaidOutStyledAndRunTheirCommand() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            test.Open();
+            var panel = new MenuGroupPanel(Filled(20, 10, Color.Blue), Filled(10, 30, Color.Red), 12) { Size = new Size(200, 150), BackColor = Color.White };
+            panel.SetItemSpacing(4);
+            panel.SetItemIndent(8);
+            Assert.Null(panel.AddItem("Standard", "NoSuchCommand", "None", 0, null, null));
+            CommandItem second = panel.AddItem("Standard", "NewSql", "New SQL", 2, null, null);
+            panel.SetItemFont(new Font("Tahoma", 14f));
+            panel.SetItemBorderColor(Color.Green);
+            CommandItem first = panel.AddItem("Standard", "UnsupportedFeature", "More", 1, null, null);
+            panel.SetItemBackColor(Color.Yellow);
+            panel.LayoutItems();
+            panel.SetTitle("Commands");
+
+            var header = panel.Get<ImagePanel>("headerImage");
+            Assert.Equal((panel.Width - header.Width) / 2, header.Left);
+            Assert.Equal(panel.Width, panel.Get<Label>("titleLabel").Width);
+            Assert.Equal(new Point(8, 0), first.Location);
+            Assert.Equal(new Point(8, first.Height + 4), second.Location);
+            Assert.Equal(Color.Yellow, second.BackColor);
+            Assert.Equal(14f, first.Font.Size);
+            Assert.NotEqual(14f, second.Font.Size);
+            Assert.True(first.Get<Color?>("borderColor").HasValue);
+            Assert.False(second.Get<Color?>("borderColor").HasValue);
+            Assert.Equal(panel.Get<Label>("titleLabel").Bottom + 4 + first.Height + second.Height + 5, panel.GetContentHeight());
+
+            using (var shot = new Bitmap(panel.Width, panel.Height)) {
+               panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
+               Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(panel.Width - 5, (panel.GetContentHeight() - 30) / 2 + 5).ToArgb());
+            }
+
+            ReflectionUtils.InvokeVoid(second, "OnClick", new object[] { EventArgs.Empty });
+            Assert.StartsWith("SQLQuery", test.Shell.Documents.SelectedTab.Text);
+            ReflectionUtils.InvokeVoid(first, "OnClick", new object[] { EventArgs.Empty });
+            Assert.Equal(ErrorsRes.FeatureNotSupported, Ui.Message());
+            Ui.CloseMessages();
+         }
+      }
+   }
+
+   public class TopicTests {
+      [Fact]
+      public void WithoutTopicsTheErrorEntryShowsAndOnlyANameIsAHit() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            var topics = (TopicListBox)test.Open().Frames.Last().GetContent();
+            Assert.Equal("Error on loading documentation topics", Assert.IsType<HelpTopic>(Assert.Single(topics.Items.Cast<object>())).Name);
+
+            topics.Items.Add(new HelpTopic(new string('W', 200), "A description below the name", "http://help.example", -1));
+            var name = new object[] { topics.CreateGraphics(), ((HelpTopic)topics.Items[1]).Name, 100, false };
+            SizeF truncated = ReflectionUtils.Invoke<SizeF>(topics, "MeasureText", name);
+            Assert.True((bool)name[3]);
+            float points = topics.Get<float>("pointsWidth");
+            Assert.InRange(truncated.Width, 0, 100 - points + 1);
+
+            int nameHeight = (int)topics.CreateGraphics().MeasureString("Error", VisualStyleConstants.FontUIBold).Height;
+            int hit(int x, int y) => ReflectionUtils.Invoke<int>(topics, "IndexFromPointCustom", x, y);
+            Assert.Equal(0, hit(5, 3));
+            Assert.Equal(-1, hit(5, nameHeight + 4));
+         }
+      }
+   }
+
+   public class FrameTests {
+      [Fact]
+      public void AFrameFitsItsContentPaintsItsBoxAndRepaintsItsBandsOnResize() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            var frame = test.Open().Frames.First();
+            var content = (Control)frame.GetContent();
+            Assert.Equal(new Size(content.Width + 32, content.Height + 43 + 16), frame.Size);
+            Assert.Equal(Color.White.ToArgb(), frame.GetBackColor(0.5f, 0.5f).ToArgb());
+
+            using (var shot = new Bitmap(frame.Width, frame.Height))
+            using (var g = Graphics.FromImage(shot)) {
+               g.Clear(Color.Black);
+               IntPtr hdc = g.GetHdc();
+               var erase = Message.Create(frame.Handle, 0x0014, hdc, IntPtr.Zero);
+               Assert.True(StartPageControls.StartPageBaseControl.HandleFramePaint(frame, ref erase));
+               g.ReleaseHdc(hdc);
+               Assert.Equal(Color.FromArgb(0x52, 0x7F, 0xBD).ToArgb(), shot.GetPixel(8, 20).ToArgb());
+               Assert.Contains(Enumerable.Range(16, 60), x => shot.GetPixel(x, 22).R > 200);
+            }
+
+            var invalidated = new System.Collections.Generic.List<Rectangle>();
+            frame.Invalidated += (sender, e) => invalidated.Add(e.InvalidRect);
+            var size = Message.Create(frame.Handle, 0x0005, IntPtr.Zero, (IntPtr)((frame.Height << 16) | (frame.Width + 20)));
+            Assert.False(StartPageControls.StartPageBaseControl.HandleFramePaint(frame, ref size));
+            Assert.Contains(new Rectangle(frame.Width - 36, 0, 36, frame.Height), invalidated);
+         }
+      }
+
+      [Fact]
+      public void AFillWaitsUntilThePageIsVisibleAndSizersGiveScrollBars() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            var page = test.Open();
+            var projects = (global::App.DataGenerator.DataGeneratorFileLoader)page.Frames.ElementAt(1).GetContent();
+            projects.Items.Clear();
+            page.Visible = false;
+            ReflectionUtils.InvokeVoid(page, "RefreshContent", new object[] { false });
+            Assert.Empty(projects.Items);
+            page.Visible = true;
+            Assert.Single(projects.Items);
+
+            test.Shell.Window.Size = new Size(400, 300);
+            Ui.Pump();
+            Assert.True(page.HorizontalScroll.Visible && page.VerticalScroll.Visible);
+         }
+      }
+
+      [Fact]
+      public void PanelsTileTheirImageAndFitTheirImage() {
+         var image = new Bitmap(10, 10);
+         using (var g = Graphics.FromImage(image))
+            g.Clear(Color.Red);
+         using (var panel = new TiledBackgroundPanel(image) { Width = 50, Tiled = true, BackColor = Color.White })
+         using (var shot = new Bitmap(50, 10)) {
+            panel.DrawToBitmap(shot, new Rectangle(0, 0, 50, 10));
+            Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(45, 5).ToArgb());
+         }
+
+         var states = new System.Collections.Generic.List<ImageSizeState>();
+         using (var panel = new ImagePanel()) {
+            panel.ImageSizeChanged += (sender, e) => states.Add(e.Properties);
+            panel.ApplyImage(new Bitmap(20, 12));
+            panel.ApplyImage(new Bitmap(20, 12));
+            panel.ApplyImage(null);
+            Assert.Equal(new Size(20, 12), panel.Size);
+         }
+         Assert.Equal(new[] { ImageSizeState.Changed, ImageSizeState.Unchanged, ImageSizeState.Unchanged }, states.ToArray());
+      }
+   }
+
+   public class LabelTests {
+      [Fact]
+      public void HoverSwapsTheImageAndAForcedHoverHolds() {
+         Image normal = new Bitmap(10, 10), hover = new Bitmap(12, 12);
+         using (var label = new HyperlinkLabel { Image = normal, HoverImage = hover }) {
+            ReflectionUtils.InvokeVoid(label, "OnMouseEnter", new object[] { EventArgs.Empty });
+            Assert.Same(hover, label.Image);
+            ReflectionUtils.InvokeVoid(label, "OnMouseLeave", new object[] { EventArgs.Empty });
+            Assert.Same(normal, label.Image);
+            label.HoverActive = true;
+            ReflectionUtils.InvokeVoid(label, "OnMouseLeave", new object[] { EventArgs.Empty });
+            Assert.Same(hover, label.Image);
+         }
+      }
+
+      [Fact]
+      public void AMailLinkGoesToTheMailHandlerAndOtherLinksOpenWithTheirSource() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            test.Open();
+            using (var label = new HyperlinkLabel { Url = "mailto:support@site.example" }) {
+               Assert.IsType<System.ComponentModel.Win32Exception>(Record.Exception(() => ReflectionUtils.InvokeVoid(label, "OnClick", new object[] { EventArgs.Empty })));
+               Assert.Null(Ui.Message());
+               label.Url = "http://site.example/page";
+               ReflectionUtils.InvokeVoid(label, "OnClick", new object[] { EventArgs.Empty });
+               Assert.Contains("http://site.example/page?source=startpage", Ui.Message());
+               Ui.CloseMessages();
+            }
+         }
+      }
+
+      [Fact]
+      public void ACustomLabelFitsItsTextAndIconAndALinkLabelClicksOnMouseUp() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell())
+         using (var label = new CustomLinkLabel { Text = "Link text" }) {
+            int textWidth = label.Width;
+            label.ImageId = 7;
+            Assert.Equal(textWidth + 16 + 4, label.Width);
+            int clicks = 0;
+            label.LinkClicked += (sender, e) => clicks++;
+            Ui.Click(label, new Point(2, 2), "OnMouseUp");
+            Assert.Equal(1, clicks);
+         }
+      }
+   }
+
+   public class ErrorReportTests {
+      [Fact]
+      public void ConnectionsGoToTheActivationSectionOfAReportOnly() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            test.Open();
+            ServiceManager.HandleException(this, new InvalidOperationException("broken"));
+            string report = Ui.Message();
+            int activation = report.IndexOf("[ActivationInfo]");
+            Assert.True(activation > report.IndexOf("broken"));
+            Assert.Equal(activation, report.IndexOf("Connections:") - "[ActivationInfo]".Length - Environment.NewLine.Length);
+            Assert.Contains("data source=localhost;user id=sa", report.Substring(activation), StringComparison.OrdinalIgnoreCase);
+            Assert.DoesNotContain("secret", report);
+            Ui.CloseMessages();
+         }
+      }
+   }
+}
