@@ -70,6 +70,7 @@ namespace Devart.Shell
 
             public void OpenEditor(string path)
             {
+                AddRecentFile(path);
                 IDocument document = FindDocument(path);
                 if (document == null)
                 {
@@ -78,7 +79,6 @@ namespace Devart.Shell
                 }
                 else
                     document.Window.Activate();
-                AddRecentFile(path);
             }
 
             public void OpenEditor(string path, string documentType, Guid editorId, object connection, object database, object tag, bool activate)
