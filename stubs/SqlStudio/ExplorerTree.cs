@@ -222,7 +222,6 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             Parent = parent;
             Connection = connection;
             Properties = new NodeProperties();
-            Properties["Name"] = name;
         }
 
         public string Context { get; private set; }
