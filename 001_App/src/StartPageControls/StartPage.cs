@@ -21,6 +21,7 @@ namespace StartPageControls
         /// </summary>
         internal const string ProjectExtension = ".dgen";
         private const int Gap = 10;
+        private const int ListWidth = 420;
 
         private readonly List<ContentFrame> frames = new List<ContentFrame>();
         private readonly MenuGroupPanel menu;
@@ -29,8 +30,8 @@ namespace StartPageControls
         {
             Initialize("header.png", "footer.png", "logo.png", AnchorStyles.Top | AnchorStyles.Right);
             AddFrame("Workspace", new WorkspaceControl());
-            AddFrame("Recent Projects", new DataGeneratorFileLoader(container, new ThemeDefaults()) { TypeName = ProjectExtension });
-            AddFrame("Recent Files", new RecentFiles.RecentFilesListBox());
+            AddFrame("Recent Projects", new DataGeneratorFileLoader(container, new ThemeDefaults()) { TypeName = ProjectExtension, Width = ListWidth });
+            AddFrame("Recent Files", new RecentFiles.RecentFilesListBox() { Width = ListWidth });
             AddFrame("Documentation", new TopicListBox());
 
             menu = new MenuGroupPanel(MiscUtils.GetBitmap(GetType().Assembly, "menu.png"), MiscUtils.GetBitmap(GetType().Assembly, "decoration.png"), 14);
