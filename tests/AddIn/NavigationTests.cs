@@ -42,7 +42,7 @@ namespace Tests.AddIn {
          NavigationResult started = navigable.Navigate(path, (sender, e) => completed = e.Result);
          if (started.Status != NavigationStatus.OperationNotComplete)
             return started;
-         Ssms.Pump(() => completed != null);
+         Ui.Pump(() => completed != null);
          return completed;
       }
 
@@ -72,7 +72,7 @@ namespace Tests.AddIn {
          NavigationResult first = null;
          Assert.Equal(NavigationStatus.OperationNotComplete, navigable.Navigate(Path(Server, "Database", "Sales"), (sender, e) => first = e.Result).Status);
          Assert.Equal(NavigationStatus.UnhandledException, navigable.Navigate(Path(Server, "Database", "Sales"), null).Status);
-         Ssms.Pump(() => first != null);
+         Ui.Pump(() => first != null);
          Assert.Equal(NavigationStatus.Success, first.Status);
       }
    }

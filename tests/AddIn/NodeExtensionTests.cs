@@ -36,7 +36,7 @@ namespace Tests.AddIn {
             host.Tree.SelectedNode = sales;
             Ssms.Click(host, "Refresh");
             Assert.Equal(original, sales.ImageIndex);
-            Ssms.Pump(() => sales.ImageIndex == decorated);
+            Ui.Pump(() => sales.ImageIndex == decorated);
             Assert.Equal(decorated, sales.ImageIndex);
 
             manager.RemoveExtension(extension);

@@ -59,17 +59,6 @@ namespace Tests.AddIn {
          item.PerformClick();
       }
 
-      /// <summary>
-      /// Runs the UI thread's messages until the condition holds (at most ten seconds).
-      /// </summary>
-      public static void Pump(Func<bool> until) {
-         var watch = Stopwatch.StartNew();
-         while (!until() && watch.Elapsed < TimeSpan.FromSeconds(10)) {
-            Application.DoEvents();
-            Thread.Sleep(5);
-         }
-      }
-
       public static void Close(HostWindow host) {
          host.Close();
          host.Dispose();

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -107,36 +106,5 @@ namespace Tests.App {
          Shell.Dispose();
          Directory.Delete(Folder, true);
       }
-   }
-}
-
-namespace Tests.App {
-   static class Ui {
-      /// <summary>
-      /// Runs the UI thread's pending messages, then until the condition holds (ten seconds at most).
-      /// </summary>
-      public static void Pump(Func<bool> until = null) {
-         var end = DateTime.Now.AddSeconds(10);
-         do {
-            Application.DoEvents();
-            System.Threading.Thread.Sleep(5);
-         } while (until != null && !until() && DateTime.Now < end);
-         Application.DoEvents();
-      }
-
-      /// <summary>
-      /// The open window with that title.
-      /// </summary>
-      public static Form Window(string text) => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == text);
-
-      public static string Message() => Window("Error")?.Controls.OfType<Label>().Single().Text;
-
-      public static void CloseMessages() {
-         foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Error" || f.Text == "New Connection").ToList())
-            form.Close();
-      }
-
-      public static void Click(Control control, Point point, string handler = "OnMouseClick") =>
-         Devart.DbForge.SqlComplete.AddIn.ReflectionUtils.InvokeVoid(control, handler, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
    }
 }

@@ -66,14 +66,6 @@ namespace Tests.App {
    }
 
    public class TrialTests {
-      static void PumpUntil(Func<bool> condition, double seconds) {
-         var end = DateTime.Now.AddSeconds(seconds);
-         while (!condition() && DateTime.Now < end) {
-            Application.DoEvents();
-            System.Threading.Thread.Sleep(10);
-         }
-      }
-
       [Fact]
       public void WithDaysLeftTheDialogClosesOnlyAfterItsCountdown() {
          using (var dialog = new TrialDialog(new LicensedProductInfo(), (30 << 16) | 5)) {
@@ -83,11 +75,11 @@ namespace Tests.App {
             Assert.False(dialog.Get<LabelControl>("trialFinishedLabel").Visible);
             var started = DateTime.Now;
             dialog.Get<SimpleButton>("closeButton").PerformClick();
-            PumpUntil(() => dialog.DialogResult == DialogResult.OK, 2);
+            Ui.Pump(() => dialog.DialogResult == DialogResult.OK, 2);
             Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
             dialog.Close();
             Assert.True(dialog.Visible);
-            PumpUntil(() => dialog.DialogResult == DialogResult.OK, 8);
+            Ui.Pump(() => dialog.DialogResult == DialogResult.OK, 8);
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
             Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(4));
          }
@@ -100,7 +92,7 @@ namespace Tests.App {
             Assert.True(dialog.Get<LabelControl>("trialFinishedLabel").Visible);
             Assert.False(dialog.Get<ProgressBarControl>("trialProgressBar").Visible);
             dialog.Get<SimpleButton>("closeButton").PerformClick();
-            PumpUntil(() => dialog.DialogResult == DialogResult.OK, 1);
+            Ui.Pump(() => dialog.DialogResult == DialogResult.OK, 1);
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
          }
       }
