@@ -234,11 +234,9 @@ internal sealed class TopicListBox : OwnerDrawListBase, IRecentFilesView
   }
 
   private void InitializeTopics() {
-    string resName = null;
+    string resName = "DocumentationTopics.xml";
     
     System.IO.Stream stream = null;
-    // With no resource name, stream stays null and a single error entry is shown instead of the
-    // topics.
     if (!String.IsNullOrEmpty(resName))
       stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream(resName);
     

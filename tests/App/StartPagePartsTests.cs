@@ -68,23 +68,25 @@ namespace Tests.App {
 
    public class TopicTests {
       [Fact]
-      public void WithoutTopicsTheErrorEntryShowsAndOnlyANameIsAHit() {
+      public void TheDocumentationFrameShowsTheResourcesTopicsAndOnlyANameIsAHit() {
          if (InApp.Run(this)) return;
          using (var test = new TestShell()) {
             var topics = (TopicListBox)test.Open().Frames.Last().GetContent();
-            Assert.Equal("Error on loading documentation topics", Assert.IsType<HelpTopic>(Assert.Single(topics.Items.Cast<object>())).Name);
+            var resource = System.Xml.Linq.XDocument.Load(typeof(TopicListBox).Assembly.GetManifestResourceStream("DocumentationTopics.xml"));
+            Assert.Equal(resource.Root.Elements("Topic").Select(t => (string)t.Element("Name") + "|" + (string)t.Element("Description")),
+               topics.Items.Cast<HelpTopic>().Select(t => t.Name + "|" + t.Description));
 
-            topics.Items.Add(new HelpTopic(new string('W', 200), "A description below the name", "http://help.example", -1));
-            var name = new object[] { topics.CreateGraphics(), ((HelpTopic)topics.Items[1]).Name, 100, false };
+            var name = new object[] { topics.CreateGraphics(), ((HelpTopic)topics.Items[0]).Name, 20, false };
             SizeF truncated = ReflectionUtils.Invoke<SizeF>(topics, "MeasureText", name);
             Assert.True((bool)name[3]);
-            float points = topics.Get<float>("pointsWidth");
-            Assert.InRange(truncated.Width, 0, 100 - points + 1);
+            Assert.InRange(truncated.Width, 0, 20 - topics.Get<float>("pointsWidth") + 1);
 
-            int nameHeight = (int)topics.CreateGraphics().MeasureString("Error", VisualStyleConstants.FontUIBold).Height;
+            var bold = VisualStyleConstants.FontUIBold;
+            SizeF first = topics.CreateGraphics().MeasureString(((HelpTopic)topics.Items[0]).Name, bold);
             int hit(int x, int y) => ReflectionUtils.Invoke<int>(topics, "IndexFromPointCustom", x, y);
             Assert.Equal(0, hit(5, 3));
-            Assert.Equal(-1, hit(5, nameHeight + 4));
+            Assert.Equal(-1, hit((int)first.Width + 5, 3));
+            Assert.Equal(-1, hit(5, (int)first.Height + 4));
          }
       }
    }
