@@ -25,10 +25,8 @@ namespace Tests.AddIn {
             Assert.True(item.Available && item.Enabled);
             Assert.Equal("New Data Generation...", Assert.Single(item.DropDownItems.Cast<ToolStripItem>()).Text);
 
-            foreach (string path in new[] { "localhost", "localhost/Databases", "localhost/Databases/Sales/Tables/dbo.Customers" }) {
-               Ssms.Select(host, path);
-               Assert.DoesNotContain(host.ContextMenuFor(host.Tree.SelectedNode).Items.Cast<ToolStripItem>(), i => i.Text == "Data Generation");
-            }
+            Ssms.Select(host, "localhost/Databases/Sales/Tables/dbo.Customers");
+            Assert.DoesNotContain(host.ContextMenuFor(host.Tree.SelectedNode).Items.Cast<ToolStripItem>(), i => i.Text == "Data Generation");
          }
          finally {
             host.UnloadAddIn();

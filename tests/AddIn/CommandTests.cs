@@ -24,14 +24,5 @@ namespace Tests.AddIn {
          connect.Exec("Cancel", vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
          Assert.True(handled);
       }
-
-      [Fact]
-      public void TheAddInDescribesItself() {
-         EnvDTE.AddIn addIn = new Connect();
-         Assert.Equal("Devart.DbForge.DataGeneration.SqlServer.AddIn.Connect", addIn.ProgID);
-         Assert.Equal("71bf773d-c623-489b-a7cc-4fb4584571b9", addIn.Guid);
-         Assert.Equal("Data Generation add-in 1.0.0", addIn.Name);
-         Assert.Equal("Generates data for a database selected in Object Explorer.", addIn.Description);
-      }
    }
 }

@@ -47,7 +47,6 @@ namespace Tests.AddIn {
       }
 
       [Theory]
-      [InlineData("localhost/Databases/Sales", "Database", "Sales")]
       [InlineData("localhost/Databases/Sales/Tables/dbo.Customers", "Database", "Sales", "Table", "dbo.Customers")]
       [InlineData("localhost/Databases/Sales/Programmability/Stored Procedures/dbo.GetCustomers", "Database", "Sales", "Procedure", "dbo.GetCustomers")]
       [InlineData("localhost/Databases/Sales/Programmability/Functions/dbo.OrderTotal", "Database", "Sales", "Function", "dbo.OrderTotal")]

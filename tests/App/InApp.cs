@@ -17,6 +17,7 @@ namespace Tests.App {
       const string DomainName = "App";
       static AppDomain domain;
       static Exception startEnd;
+      static bool openedAtStart;
 
       /// <summary>
       /// The exception that ended the start of App.exe in the application's domain.
@@ -28,18 +29,48 @@ namespace Tests.App {
          }
       }
 
+      /// <summary>
+      /// Whether the start of App.exe registered a command or showed a page, which only the
+      /// application opened behind the trial check does.
+      /// </summary>
+      public static bool OpenedAtStart {
+         get {
+            Domain();
+            return openedAtStart;
+         }
+      }
+
       static AppDomain Domain() {
          if (domain == null) {
             domain = AppDomain.CreateDomain(DomainName, null, AppDomain.CurrentDomain.SetupInformation);
+            var runner = (InApp)domain.CreateInstanceAndUnwrap(typeof(InApp).Assembly.FullName, typeof(InApp).FullName);
+            runner.EndMessageLoops(true);
             try {
                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App.exe"));
             }
             catch (Exception e) {
                startEnd = e;
             }
+            runner.EndMessageLoops(false);
+            openedAtStart = runner.Opened();
          }
          return domain;
       }
+
+      /// <summary>
+      /// While set, a message loop that the start reaches ends at once instead of keeping the test.
+      /// </summary>
+      public void EndMessageLoops(bool end) {
+         if (end)
+            Application.Idle += ExitLoop;
+         else
+            Application.Idle -= ExitLoop;
+      }
+
+      static void ExitLoop(object sender, EventArgs e) => Application.ExitThread();
+
+      public bool Opened() =>
+         ServiceManager.Commands.FindCommand("Standard", "NewSql") != null || ((StudioShell)ServiceManager.Shell).Documents.TabCount > 0;
 
       /// <summary>
       /// Runs the calling test method in the application's domain and returns true; inside that

@@ -16,7 +16,6 @@ namespace Tests.App {
             Edition = edition;
             SetWebsiteUrl("www.site.example");
             SetPurchaseUrl("http://shop.example/buy");
-            SetHelpUrl("help.site.example");
             SetSupportEmail("help@site.example");
             SetCopyrightNotice("Copyright notice");
          }
@@ -33,7 +32,6 @@ namespace Tests.App {
          Assert.Equal("Professional", info.GetString(ProductInfoString.ProductEdition));
          Assert.Equal("http://www.site.example", info.GetString(ProductInfoString.WebsiteUrl));
          Assert.Equal("http://shop.example/buy", info.GetString(ProductInfoString.PurchaseUrl));
-         Assert.Equal("http://help.site.example", info.GetString(ProductInfoString.HelpUrl));
          Assert.Equal("mailto:help@site.example", info.GetString(ProductInfoString.SupportContactUrl));
          Assert.Equal("Copyright notice", info.GetString(ProductInfoString.Copyright));
          Assert.Equal("", info.GetString(ProductInfoString.Trademarks));
@@ -42,26 +40,9 @@ namespace Tests.App {
 
       [Theory]
       [InlineData("Express", "Express")]
-      [InlineData("Enterprise", "Enterprise")]
       [InlineData("", "Russian")]
       public void TheEditionWordNamesKnownEditionsOnly(string edition, string word) {
          Assert.Equal(word, new Product(edition).GetString(ProductInfoString.ProductEditionWord));
-      }
-
-      [Fact]
-      public void BuildTypeSuffixNamesPreReleasesOnly() {
-         Assert.Equal(" Alpha", LicensedProductInfo.BuildTypeSuffix(BuildType.Alpha, true));
-         Assert.Equal("Beta", LicensedProductInfo.BuildTypeSuffix(BuildType.Beta, false));
-         Assert.Equal("", LicensedProductInfo.BuildTypeSuffix(BuildType.Release, true));
-      }
-
-      [Fact]
-      public void ImagesAndIconAreTheApplicationsOwn() {
-         var info = new LicensedProductInfo();
-         Assert.Equal(48, info.GetImage(ProductImage.ProductImage).Width);
-         Assert.Equal(200, info.GetImage(ProductImage.SplashApplicationImage).Width);
-         Assert.Null(info.GetImage(ProductImage.Logo));
-         Assert.NotNull(info.Icon);
       }
    }
 

@@ -37,8 +37,6 @@ namespace Tests.App {
             Assert.Equal(("sales.dgen", test.Folder, File.GetLastWriteTime(path).ToString()), (item.Name, item.Description, item.LastModified));
             Assert.Equal(("db1:1433", "Sales", new Guid(Category)), (item.TargetLocation, item.TargetSchemaName, item.TargetCategoryId));
             Assert.Equal(Resource.data_generator.Size, ReflectionUtils.Invoke<System.Drawing.Image>(list, "GetImage", item.SourceType).Size);
-            using (var shot = new System.Drawing.Bitmap(list.Width, list.Height))
-               list.DrawToBitmap(shot, new System.Drawing.Rectangle(0, 0, list.Width, list.Height));
          }
       }
 

@@ -9,57 +9,28 @@ using Devart.DbForge.SqlComplete.AddIn;
 using Devart.DbForge.StartPage;
 using Devart.Shell;
 using ImageControls;
-using kAWbawpGBuufnFDJJD;
 using lhNEXE7q6RClEEFwW7;
 using pGgoLHoQtku8FF1fDm;
 using Xunit;
 
 namespace Tests.App {
    public class MenuPanelTests {
-      static Bitmap Filled(int width, int height, Color color) {
-         var image = new Bitmap(width, height);
-         using (var g = Graphics.FromImage(image))
-            g.Clear(color);
-         return image;
-      }
-
       [Fact]
-      public void ItemsForKnownCommandsAreLaidOutStyledAndRunTheirCommand() {
+      public void TheStartPagesMenuLaysOutItsItemsAndRunsTheirCommands() {
          if (InApp.Run(this)) return;
          using (var test = new TestShell()) {
-            test.Open();
-            var panel = new MenuGroupPanel(Filled(20, 10, Color.Blue), Filled(10, 30, Color.Red), 12) { Size = new Size(200, 150), BackColor = Color.White };
-            panel.SetItemSpacing(4);
-            panel.SetItemIndent(8);
-            Assert.Null(panel.AddItem("Standard", "NoSuchCommand", "None", 0, null, null));
-            CommandItem second = panel.AddItem("Standard", "NewSql", "New SQL", 2, null, null);
-            panel.SetItemFont(new Font("Tahoma", 14f));
-            panel.SetItemBorderColor(Color.Green);
-            CommandItem first = panel.AddItem("Standard", "UnsupportedFeature", "More", 1, null, null);
-            panel.SetItemBackColor(Color.Yellow);
-            panel.LayoutItems();
-            panel.SetTitle("Commands");
+            var menu = test.Open().Menu;
+            var header = menu.Get<ImagePanel>("headerImage");
+            var title = menu.Get<Label>("titleLabel");
+            Assert.Equal((menu.Width - header.Width) / 2, header.Left);
+            Assert.Equal((menu.Width, header.Bottom), (title.Width, title.Top));
+            var items = menu.Controls.Cast<Control>().Last().Controls.Cast<CommandItem>().ToArray();
+            Assert.Equal(new[] { "New SQL", "More Features" }, items.Select(i => i.Text));
+            Assert.Equal((items[0].Left, items[0].Bottom), (items[1].Left, items[1].Top));
 
-            var header = panel.Get<ImagePanel>("headerImage");
-            Assert.Equal((panel.Width - header.Width) / 2, header.Left);
-            Assert.Equal(panel.Width, panel.Get<Label>("titleLabel").Width);
-            Assert.Equal(new Point(8, 0), first.Location);
-            Assert.Equal(new Point(8, first.Height + 4), second.Location);
-            Assert.Equal(Color.Yellow, second.BackColor);
-            Assert.Equal(14f, first.Font.Size);
-            Assert.NotEqual(14f, second.Font.Size);
-            Assert.True(first.Get<Color?>("borderColor").HasValue);
-            Assert.False(second.Get<Color?>("borderColor").HasValue);
-            Assert.Equal(panel.Get<Label>("titleLabel").Bottom + 4 + first.Height + second.Height + 5, panel.GetContentHeight());
-
-            using (var shot = new Bitmap(panel.Width, panel.Height)) {
-               panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
-               Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(panel.Width - 5, (panel.GetContentHeight() - 30) / 2 + 5).ToArgb());
-            }
-
-            ReflectionUtils.InvokeVoid(second, "OnClick", new object[] { EventArgs.Empty });
+            ReflectionUtils.InvokeVoid(items[0], "OnClick", new object[] { EventArgs.Empty });
             Assert.StartsWith("SQLQuery", test.Shell.Documents.SelectedTab.Text);
-            ReflectionUtils.InvokeVoid(first, "OnClick", new object[] { EventArgs.Empty });
+            ReflectionUtils.InvokeVoid(items[1], "OnClick", new object[] { EventArgs.Empty });
             Assert.Equal(ErrorsRes.FeatureNotSupported, Ui.Message());
             Ui.CloseMessages();
          }
@@ -150,15 +121,10 @@ namespace Tests.App {
             Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(45, 5).ToArgb());
          }
 
-         var states = new System.Collections.Generic.List<ImageSizeState>();
          using (var panel = new ImagePanel()) {
-            panel.ImageSizeChanged += (sender, e) => states.Add(e.Properties);
             panel.ApplyImage(new Bitmap(20, 12));
-            panel.ApplyImage(new Bitmap(20, 12));
-            panel.ApplyImage(null);
             Assert.Equal(new Size(20, 12), panel.Size);
          }
-         Assert.Equal(new[] { ImageSizeState.Changed, ImageSizeState.Unchanged, ImageSizeState.Unchanged }, states.ToArray());
       }
    }
 

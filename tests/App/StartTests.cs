@@ -11,6 +11,7 @@ namespace Tests.App {
       public void TheStartEndsInTheTrialCheck() {
          var end = Assert.IsType<TypeInitializationException>(InApp.StartEnd);
          Assert.Equal("TrialLicensing.LicenseGuard", end.TypeName);
+         Assert.False(InApp.OpenedAtStart);
       }
 
       class SummaryWindows : ISummaryWindowService { }

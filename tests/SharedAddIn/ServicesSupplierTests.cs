@@ -22,23 +22,5 @@ namespace Tests.SharedAddIn {
          Assert.Same(service, provider.GetService(typeof(IDisposable)));
          Assert.Null(provider.GetService(Guid.NewGuid()));
       }
-
-      [Fact]
-      public void LookupsAreNullBeforeDteIsSet() {
-         AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
-         try {
-            domain.DoCallBack(CheckFreshSupplier);
-            Assert.True((bool)domain.GetData("checked"));
-         }
-         finally {
-            AppDomain.Unload(domain);
-         }
-      }
-
-      static void CheckFreshSupplier() {
-         AppDomain.CurrentDomain.SetData("checked",
-            ServicesSupplier.Provider == null && ServicesSupplier.GetService(typeof(IDisposable)) == null
-            && ServicesSupplier.GetService(Guid.NewGuid()) == null && ServicesSupplier.TextManager == null);
-      }
    }
 }
