@@ -169,6 +169,44 @@ namespace Tests.App {
          }
       }
 
+      /// <summary>
+      /// The dark (text) pixels of the list's area that the page shows: on screen, and as the list draws itself.
+      /// </summary>
+      static (int screen, int drawn) TextPixels(System.Windows.Forms.Control list, System.Windows.Forms.Control page) {
+         var shown = System.Drawing.Rectangle.Intersect(list.RectangleToScreen(list.ClientRectangle), page.RectangleToScreen(page.ClientRectangle));
+         using (var screen = new System.Drawing.Bitmap(shown.Width, shown.Height))
+         using (var drawn = new System.Drawing.Bitmap(list.Width, list.Height)) {
+            using (var g = System.Drawing.Graphics.FromImage(screen))
+               g.CopyFromScreen(shown.Location, System.Drawing.Point.Empty, shown.Size);
+            list.DrawToBitmap(drawn, new System.Drawing.Rectangle(System.Drawing.Point.Empty, list.Size));
+            int dark(System.Drawing.Bitmap image) => Enumerable.Range(0, shown.Width * shown.Height)
+               .Count(i => image.GetPixel(i % shown.Width, i / shown.Width).GetBrightness() < 0.4f);
+            return (dark(screen), dark(drawn));
+         }
+      }
+
+      [Fact]
+      public void TheItemsStayOnScreenWhenAWindowOverPartOfTheListCloses() {
+         if (InApp.Run(this)) return;
+         using (var test = new TestShell()) {
+            var files = new[] { "first.dgen", "query.sql" }.Select(name => Path.Combine(test.Folder, name)).ToArray();
+            foreach (string file in files)
+               File.WriteAllText(file, "");
+            File.WriteAllLines(test.RecentList, files);
+            var page = test.Open();
+            var list = Files(page);
+            Ui.Pump(() => false, 1);
+            using (var over = new System.Windows.Forms.Form { FormBorderStyle = System.Windows.Forms.FormBorderStyle.None, ShowInTaskbar = false,
+               StartPosition = System.Windows.Forms.FormStartPosition.Manual, Bounds = list.RectangleToScreen(new System.Drawing.Rectangle(100, 20, 100, 20)) }) {
+               over.Show();
+               Ui.Pump(() => false, 0.5);
+            }
+            Ui.Pump(() => false, 0.5);
+            var (screen, drawn) = TextPixels(list, page);
+            Assert.InRange(screen, drawn * 0.8, drawn * 1.2);
+         }
+      }
+
       [Fact]
       public void AChangedListReloadsAtOnceWhenVisibleElseOnTheTimerOnceItCan() {
          if (InApp.Run(this)) return;

@@ -601,13 +601,14 @@ namespace StartPageControls
                 // background lines up across nested controls.
                 Rectangle destination = new Rectangle(-offset.X + borderWidth, -offset.Y + captionHeight, Width - borderWidth * 2, Height - captionHeight - bottomBorderHeight);
 
-                // The caller's clip region is restored after drawing, so later painting on the
-                // same Graphics is not limited to clipRect.
-                RectangleF oldClip = graphics.ClipBounds;
-                graphics.SetClip(clipRect);
+                // The background is drawn only where clipRect meets the caller's clip, so no part
+                // outside the area being painted is covered; the caller's clip region is restored
+                // after drawing, so later painting on the same Graphics is not limited to clipRect.
+                Region oldClip = graphics.Clip;
+                graphics.SetClip(clipRect, System.Drawing.Drawing2D.CombineMode.Intersect);
                 graphics.DrawImage(groupBoxBitmap, destination, borderWidth, captionHeight, centerWidth, centerHeight,
                     GraphicsUnit.Pixel);
-                graphics.SetClip(oldClip);
+                graphics.Clip = oldClip;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
