@@ -604,11 +604,11 @@ namespace StartPageControls
                 // The background is drawn only where clipRect meets the caller's clip, so no part
                 // outside the area being painted is covered; the caller's clip region is restored
                 // after drawing, so later painting on the same Graphics is not limited to clipRect.
-                Region oldClip = graphics.Clip;
+                System.Drawing.Drawing2D.GraphicsState callerState = graphics.Save();
                 graphics.SetClip(clipRect, System.Drawing.Drawing2D.CombineMode.Intersect);
                 graphics.DrawImage(groupBoxBitmap, destination, borderWidth, captionHeight, centerWidth, centerHeight,
                     GraphicsUnit.Pixel);
-                graphics.Clip = oldClip;
+                graphics.Restore(callerState);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
