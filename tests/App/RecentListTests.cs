@@ -193,6 +193,8 @@ namespace Tests.App {
             foreach (string file in files)
                File.WriteAllText(file, "");
             File.WriteAllLines(test.RecentList, files);
+            test.Shell.Window.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+            test.Shell.Window.Location = System.Drawing.Point.Empty;
             var page = test.Open();
             var list = Files(page);
             Ui.Pump(() => false, 1);
