@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Devart.DbForge.SqlComplete.AddIn;
+using Devart.DbForge.SqlServer.AddIn;
 using Devart.Shell;
 using SqlStudio;
 using Xunit;
@@ -9,11 +12,13 @@ namespace Tests.AddIn {
    public class NavigationTests : IDisposable {
       const string Server = "Data Source=localhost;Integrated Security=True;Connect Timeout=2";
       readonly HostWindow host;
+      readonly IIocContainer container;
       readonly INavigable navigable;
 
       public NavigationTests() {
          var addIn = Ssms.StartWithAddIn(out host);
-         navigable = addIn.Get<IIocContainer>("Container").Resolve<INavigable>();
+         container = addIn.Get<IIocContainer>("Container");
+         navigable = container.Resolve<INavigable>();
       }
 
       public void Dispose() {
@@ -68,11 +73,44 @@ namespace Tests.AddIn {
 
          Assert.Equal(NavigationStatus.Error, NavigateAndWait(Path(Server, "Database", "Sales", "Table", "dbo.Missing")).Status);
 
+         var traced = new StringWriter();
+         var listener = new TextWriterTraceListener(traced);
+         Trace.Listeners.Add(listener);
+         try {
+            Assert.Equal(NavigationStatus.Error, NavigateAndWait(Path(Server, "Server", "Linked", "Database", "Catalog", "Table")).Status);
+         }
+         finally {
+            Trace.Listeners.Remove(listener);
+         }
+         Assert.Equal("", traced.ToString());
+
          NavigationResult first = null;
          Assert.Equal(NavigationStatus.OperationNotComplete, navigable.Navigate(Path(Server, "Database", "Sales"), (sender, e) => first = e.Result).Status);
          Assert.Equal(NavigationStatus.UnhandledException, navigable.Navigate(Path(Server, "Database", "Sales"), null).Status);
          Ui.Pump(() => first != null);
          Assert.Equal(NavigationStatus.Success, first.Status);
+      }
+
+      class Updates : INavigableObjectExplorerEvents {
+         public int Count;
+         public void UpdateFinished() => Count++;
+      }
+
+      [Fact]
+      public void EachHandlerIsUnadvisedByItsOwnCookie() {
+         NavigateAndWait(Path(Server, "Database", "Sales"));
+         var explorer = container.Resolve<INavigableObjectExplorer>();
+         Updates first = new Updates(), second = new Updates(), third = new Updates();
+         explorer.Advise(first, out uint firstCookie);
+         explorer.Advise(second, out uint secondCookie);
+         explorer.Advise(third, out uint thirdCookie);
+         explorer.Unadvise(firstCookie);
+         explorer.Unadvise(secondCookie);
+
+         Ssms.Select(host, "localhost");
+         Ssms.Click(host, "Refresh");
+         Assert.Equal((0, 0), (first.Count, second.Count));
+         Assert.NotEqual(0, third.Count);
       }
    }
 }

@@ -16,6 +16,7 @@ namespace Tests.AddIn {
             var urns = container.Resolve<IUrnStringBuilder>();
             TreeNode sales = Ssms.Select(host, "localhost/Databases/Sales");
             TreeNode quoted = Ssms.Select(host, "localhost/Databases/O'Neil");
+            TreeNode reports = Ssms.Select(host, "localhost\\Reports/Databases/Reports");
             int original = sales.ImageIndex;
 
             var extension = container.Resolve<INodeExtension>();
@@ -24,13 +25,18 @@ namespace Tests.AddIn {
             var second = container.Resolve<INodeExtension>();
             second.Urn = urns.BuildDatabaseUrn("localhost", "O'Neil");
             second.Image = new Bitmap(16, 16);
-            manager.BeginUpdate();
+            var third = container.Resolve<INodeExtension>();
+            third.Urn = urns.BuildDatabaseUrn("localhost\\Reports", "Reports");
+            third.Image = second.Image;
             manager.AddExtension(extension);
-            manager.AddExtension(second);
-            manager.EndUpdate();
             int decorated = sales.ImageIndex;
             Assert.NotEqual(original, decorated);
+            manager.BeginUpdate();
+            manager.AddExtension(second);
+            manager.AddExtension(third);
+            manager.EndUpdate();
             Assert.NotEqual(original, quoted.ImageIndex);
+            Assert.NotEqual(original, reports.ImageIndex);
             Assert.Same(second, manager.FindExtension("Server[@Name='localhost']/Database[@Name='O''Neil']"));
 
             host.Tree.SelectedNode = sales;
@@ -42,9 +48,12 @@ namespace Tests.AddIn {
             manager.RemoveExtension(extension);
             Assert.Equal(original, sales.ImageIndex);
             Assert.Null(manager.FindExtension(extension.Urn));
+            manager.BeginUpdate();
             manager.Clear();
-            Assert.Equal(original, quoted.ImageIndex);
-            Assert.Null(manager.FindExtension(second.Urn));
+            manager.RemoveExtension(second);
+            manager.EndUpdate();
+            Assert.Equal((original, original), (quoted.ImageIndex, reports.ImageIndex));
+            Assert.Null(manager.FindExtension(third.Urn));
          }
          finally {
             Ssms.Close(host);

@@ -32,19 +32,20 @@ namespace Devart.DbForge.Sms2008R2
 
                 connectionFinding = true;  
 
-                // Only the first selected node is used; a null selection yields a null connection.
-                IDbExplorerNode selectedNode = helper.GetSelectedNode();
                 IDataConnection connection = null;
 
                 try
                 {
+                    // Only the first selected node is used; a null selection yields a null connection.
+                    IDbExplorerNode selectedNode = helper.GetSelectedNode();
                     if (selectedNode != null)
                         connection = Shell.ServiceManager.GetService<IDataConnectionService>()
                                         .FindConnection(Shell.Constants.SqlProviderId, ((IDbExplorerNodeConnectionProperties)selectedNode).ConnectionString, "");
                 }
                 finally
                 {
-                    // Flag is cleared even if the lookup throws, so later reads still work.
+                    // Flag is cleared even if reading the selection or the lookup throws, so later
+                    // reads still work.
                     connectionFinding = false;
                 }
 

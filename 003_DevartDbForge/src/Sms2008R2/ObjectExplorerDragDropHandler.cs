@@ -22,6 +22,7 @@ namespace Devart.DbForge.Sms2008R2
             // The Object Explorer service is fetched through the DTE's OLE service provider by its
             // interface GUID.
             var ores = Marshal.GetObjectForIUnknown(ptr) as IObjectExplorerService;
+            Marshal.Release(ptr);
             var tree = ores.Get<TreeView>("Tree");
 
             // Subscribes to the explorer's tree so drags of its nodes can be intercepted.

@@ -23,6 +23,7 @@ namespace Devart.DbForge.Sms2008R2
             ((Microsoft.VisualStudio.OLE.Interop.IServiceProvider)ServicesSupplier.Dte).QueryService(ref guid, ref guid, out ptr);
             // Null when the service is not available, in which case GetSelectedNode returns null.
             explorerService = Marshal.GetObjectForIUnknown(ptr) as IObjectExplorerService;
+            Marshal.Release(ptr);
         }
 
 
@@ -57,6 +58,7 @@ namespace Devart.DbForge.Sms2008R2
             // The service is queried again and replaces the stored reference each time the tree is
             // requested.
             explorerService = Marshal.GetObjectForIUnknown(ptr) as IObjectExplorerService;
+            Marshal.Release(ptr);
 
             TreeView tree = explorerService.Get<TreeView>("Tree");
             return tree;

@@ -69,6 +69,7 @@ namespace Devart.DbForge.Sms2008R2
 
             ((Microsoft.VisualStudio.OLE.Interop.IServiceProvider)ServicesSupplier.Dte).QueryService(ref guid, ref guid, out ptr);
             explorerService = Marshal.GetObjectForIUnknown(ptr) as IObjectExplorerService;
+            Marshal.Release(ptr);
 
             // The context service type is resolved by reflection from the SqlStudio SDK assembly
             // and throws if the type is missing.
@@ -96,8 +97,8 @@ namespace Devart.DbForge.Sms2008R2
 
             IMenuHandler menuHandler = node.GetService(typeof(IMenuHandler)) as IMenuHandler;
             // Each menu handler is extended once; without this check items would be added again on
-            // every selection change.
-            if (!processedMenus.Contains(menuHandler))
+            // every selection change. A node without a menu handler has no menu to extend.
+            if (menuHandler != null && !processedMenus.Contains(menuHandler))
             {
                 // AddChild is called by reflection with an empty key and the item.
                 MethodInfo addChildMethodInfo = menuHandler.GetType().GetMethod("AddChild");

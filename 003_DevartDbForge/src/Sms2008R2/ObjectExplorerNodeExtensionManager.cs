@@ -48,6 +48,7 @@ namespace Devart.DbForge.Sms2008R2
             Guid guid = typeof(IObjectExplorerService).GUID;
             ((Microsoft.VisualStudio.OLE.Interop.IServiceProvider)Devart.DbForge.Vs.ServicesSupplier.Dte).QueryService(ref guid, ref guid, out pUnk);
             IObjectExplorerService service = Marshal.GetObjectForIUnknown(pUnk) as IObjectExplorerService;
+            Marshal.Release(pUnk);
 
             // The context service type is found by name at run time, so the missing type fails
             // here with an exception because of the true argument.
@@ -68,18 +69,15 @@ namespace Devart.DbForge.Sms2008R2
         {
             extensions.Add(new NodeExtensionInfo(extension));
 
-            // The image is not added to the ImageList here, so while needPatchImages is set,
-            // SetNodeImage can fail on the imageMap lookup until PatchImages runs.
-            ProcessNodes();
+            // The image is added to the ImageList by ProcessNodes, before any node is given it.
             needPatchImages = true;
+            ProcessNodes();
         }
 
         public void RemoveExtension(INodeExtension extension)
         {
-            // This assignment also clears Deleted on every other entry, so removing one extension
-            // revives any entry earlier marked by Clear or RemoveExtension that has not been
-            // purged yet.
-            extensions.ForEach(nodeExtensionInfo => nodeExtensionInfo.Deleted = (ReferenceEquals(nodeExtensionInfo.NodeExtension, extension)));
+            // Entries marked earlier by Clear or RemoveExtension and not purged yet stay marked.
+            extensions.ForEach(nodeExtensionInfo => nodeExtensionInfo.Deleted |= (ReferenceEquals(nodeExtensionInfo.NodeExtension, extension)));
 
             ProcessNodes();
             needPatchImages = true;
@@ -229,29 +227,24 @@ namespace Devart.DbForge.Sms2008R2
                 return;
             foreach (IExplorerHierarchy hierarchy in hierarchies)
                 ProcessNodes(hierarchy);
+
+            // Deleted entries are purged only after the nodes of every hierarchy have been given
+            // back their original icons.
+            extensions.RemoveAll(p => p.Deleted);
         }
 
         private void ProcessNodes(IExplorerHierarchy hierarchy)
         {
             if (extensions.Count == 0)
                 return;
+            if (needPatchImages)
+                PatchImages();
 
             Type type = treeView.GetType().Assembly.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.NotifyHandler");
             object notifyHandler = Devart.DbForge.SqlComplete.AddIn.ReflectionUtils.Get<object>(type, "ItemChangedHandler");
 
-            bool hasDeleted = false;
             foreach (NodeExtensionInfo extensionInfo in extensions)
-            {
-                if (extensionInfo.Deleted)
-                    hasDeleted = true;
-
                 SetNodeImage(notifyHandler, (TreeNode)hierarchy.Root, extensionInfo);
-            }
-
-            // Deleted entries are purged only after their nodes have been given back their
-            // original icons in the loop above.
-            if (hasDeleted)
-                extensions.RemoveAll(p => p.Deleted);
         }
 
         private void SetNodeImage(object notifyHandler, TreeNode rootNode, NodeExtensionInfo extensionInfo)

@@ -102,7 +102,7 @@ namespace Devart.DbForge.MSSMS.AddIn
 				var catalogs = ModifyNextObjectType(typeNode, "Catalogs");
 				// For linked servers the fourth node after Catalogs holds the object type; Table
 				// maps to LinkedServerTables and anything else to LinkedServerViews.
-				if (catalogs.NextPath.NextPath != null && catalogs.NextPath.NextPath.NextPath.NextPath != null)
+				if (catalogs.NextPath.NextPath != null && catalogs.NextPath.NextPath.NextPath != null && catalogs.NextPath.NextPath.NextPath.NextPath != null)
 				{
 					string nextType = catalogs.NextPath.NextPath.NextPath.NextPath.PathValue.ToString();
 					ExplorerNavigationPath modifiedPath = new ExplorerNavigationPath();

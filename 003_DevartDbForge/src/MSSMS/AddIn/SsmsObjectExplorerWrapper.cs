@@ -126,8 +126,8 @@ namespace Devart.DbForge.MSSMS.AddIn
 
 		public override void Advise(INavigableObjectExplorerEvents eventsHandler, out uint cookie)
 		{
-			// The cookie is the list index, so unadvising an earlier cookie shifts later handlers
-			// and their cookies no longer match.
+			// The cookie is the list index; unadvised entries stay in the list as null, so later
+			// cookies keep matching.
 			cookie = (uint)eventHandlers.Count;
 			UpdateEventTransmitter handler = new UpdateEventTransmitter(eventsHandler);
 			eventHandlers.Add(handler);
@@ -139,7 +139,7 @@ namespace Devart.DbForge.MSSMS.AddIn
 		public override void Unadvise(uint cookie)
 		{
 			UpdateEventTransmitter handler = eventHandlers[(int)cookie];
-			eventHandlers.RemoveAt((int)cookie);
+			eventHandlers[(int)cookie] = null;
 			// The removal uses a new delegate to the same method on the same transmitter, which
 			// matches the one added by Advise.
 			SubscribeToUpdateEvent(new EventHandler(handler.OnUpdateFinished), false);
