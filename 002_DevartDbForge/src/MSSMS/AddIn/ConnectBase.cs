@@ -224,9 +224,11 @@ namespace Devart.DbForge.MSSMS.AddIn
                 // exists, falls back to the 2008 library.
                 default: file = "Devart.DbForge.Sms2008*.dll"; break;
             }
-            // The pattern ends in a wildcard, so "Sms2008*" also matches Sms2008R2 files, and only
-            // the first match is loaded.
+            // The pattern ends in a wildcard, so "Sms2008*" also matches Sms2008R2 files; sorted
+            // ordinally, the exact version's file ("Sms2008.dll") comes first, and only the first
+            // match is loaded.
             var files = Directory.GetFiles(location, file);
+            Array.Sort(files, StringComparer.Ordinal);
             if (files.Length == 0)
                 throw new ArgumentException(string.Format("Assembly: {0} could not be found", location));
             var asm = Assembly.LoadFrom(files[0]);
