@@ -71,10 +71,11 @@ internal sealed class HyperlinkLabel : TextLabelBase
       // Mail links are passed to the shell so the default mail client opens them; other URLs go
       // through the shared link opener.
       if (Url.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase)) {
-        Process proc = new Process();
-        proc.StartInfo.FileName = Url;
-        proc.StartInfo.UseShellExecute = true;
-        proc.Start();
+        using (Process proc = new Process()) {
+          proc.StartInfo.FileName = Url;
+          proc.StartInfo.UseShellExecute = true;
+          proc.Start();
+        }
       }
       else
         Devart.Shell.Common.Utils.MiscUtils.OpenLinkNewWindow(Devart.Shell.ServiceManager.Shell.ProductInfo, Url, "startpage");

@@ -44,6 +44,7 @@ namespace Tests.App {
       [InlineData("Data Source=a;Server=b;Host=c", "a")]
       [InlineData("Server=b;Host=c", "b")]
       [InlineData("Host=c;Port=5432", "c:5432")]
+      [InlineData("Initial Catalog=Sales", "")]
       public void TheServerIsTheFirstOfDataSourceServerAndHost(string connection, string server) {
          if (InApp.Run(this, new object[] { connection, server })) return;
          using (var test = new TestShell()) {
@@ -63,14 +64,19 @@ namespace Tests.App {
                Project(test, "other.txt", Settings("SqlServer", "Server=a")),
                Path.Combine(test.Folder, "gone.dgen"),
                Project(test, "broken.dgen", "<Settings><Provider>"),
+               Project(test, "bad-category.dgen", Settings("SqlServer", "Server=a").Replace(Category, "not-a-guid")),
                Project(test, "first.dgen", Settings("SqlServer", "Server=a")),
                Project(test, "second.dgen", Settings("SqlServer", "Server=b")) });
             var list = Projects(test.Open());
             Assert.Equal(new[] { "broken.dgen", "first.dgen" }, Items(list).Select(i => i.Name));
             Assert.Null(Items(list)[0].TargetLocation);
 
+            var disposed = new DataGenerationList(ServiceManager.Container, null) { TypeName = ".dgen" };
+            disposed.Fill();
+            disposed.Dispose();
             ServiceManager.Options.SetValue("Shell", "MruItemsCount", 10);
             Assert.Equal(new[] { "broken.dgen", "first.dgen", "second.dgen" }, Items(list).Select(i => i.Name));
+            Assert.Equal(2, Items(disposed).Length);
          }
       }
 
@@ -294,7 +300,7 @@ namespace Tests.App {
       }
 
       [Fact]
-      public void IncompleteAndMalformedDocumentsAreDroppedAndABadCategoryIsNotSwallowed() {
+      public void IncompleteMalformedAndProjectDocumentsAreDropped() {
          if (InApp.Run(this)) return;
          using (var test = new TestShell()) {
             string source = Side("Source", null, "<ConnectionString>Server=a</ConnectionString>");
@@ -306,8 +312,11 @@ namespace Tests.App {
                malformed);
             Assert.Equal(StudioSR.RecentFilesControl_NoRecentProjects, Assert.Single(items).Name);
 
-            string badCategory = Document(test, "bad-category", Side("Source", null, "<Category>not-a-guid</Category>"), source.Replace("Source", "Target"));
-            Assert.Throws<FormatException>(() => Load(test, badCategory));
+            var kept = Load(test,
+               Document(test, "bad-category", Side("Source", null, "<Category>not-a-guid</Category>"), source.Replace("Source", "Target")),
+               Document(test, "project", Side("Source", "Project", "<Path>sales.proj</Path>"), source.Replace("Source", "Target")),
+               Document(test, "kept", source, source.Replace("Source", "Target")));
+            Assert.Equal("kept.scomp", Assert.Single(kept).Name);
          }
       }
    }

@@ -71,6 +71,7 @@ namespace Tests.App {
             var content = (Control)frame.GetContent();
             Assert.Equal(new Size(content.Width + 32, content.Height + 43 + 16), frame.Size);
             Assert.Equal(Color.White.ToArgb(), frame.GetBackColor(0.5f, 0.5f).ToArgb());
+            new StartPageControls.StartPage(ServiceManager.Container).Dispose();
 
             using (var shot = new Bitmap(frame.Width, frame.Height))
             using (var g = Graphics.FromImage(shot)) {
@@ -167,10 +168,31 @@ namespace Tests.App {
             int textWidth = label.Width;
             label.ImageId = 7;
             Assert.Equal(textWidth + 16 + 4, label.Width);
-            int clicks = 0;
-            label.LinkClicked += (sender, e) => clicks++;
-            Ui.Click(label, new Point(2, 2), "OnMouseUp");
-            Assert.Equal(1, clicks);
+            using (var g = Graphics.FromImage(ServiceManager.Images.GetImage(7)))
+               g.Clear(Color.Red);
+            label.LinkColor = Color.Blue;
+            label.PressedLinkColor = Color.Lime;
+            using (var shot = new Bitmap(label.Width, label.Height)) {
+               void paint(Rectangle clip) {
+                  using (var g = Graphics.FromImage(shot)) {
+                     g.Clear(Color.White);
+                     ReflectionUtils.InvokeVoid(label, "OnPaint", new object[] { new PaintEventArgs(g, clip) });
+                  }
+               }
+               bool shows(Func<Color, bool> color) => Enumerable.Range(20, label.Width - 20).Any(x => Enumerable.Range(0, label.Height).Any(y => color(shot.GetPixel(x, y))));
+               paint(new Rectangle(label.Width / 2, 0, label.Width - label.Width / 2, label.Height));
+               Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(2, label.Height / 2).ToArgb());
+               Assert.False(shows(c => c.R > 200 && c.G < 100 && c.B < 100));
+               Assert.True(shows(c => c.B > 150 && c.R < 100 && c.G < 100));
+
+               int clicks = 0;
+               label.LinkClicked += (sender, e) => clicks++;
+               Ui.Click(label, new Point(2, 2), "OnMouseDown");
+               paint(new Rectangle(Point.Empty, label.Size));
+               Assert.True(shows(c => c.G > 150 && c.R < 100 && c.B < 100));
+               Ui.Click(label, new Point(2, 2), "OnMouseUp");
+               Assert.Equal(1, clicks);
+            }
          }
       }
    }

@@ -192,12 +192,16 @@ namespace RecentFiles
 			if (drawSeparator)
 			{
 				int y = (int)rptr.Y + 10;
-				Pen penLeft = new Pen(new LinearGradientBrush(new Point((int)rptr.X, y), new Point((int)((rptr.X + rptr.Width) / 2 + 1), y), separatorLeftColor, listStyle.SeparatorColor));
-				Pen penRight = new Pen(new LinearGradientBrush(new Point((int)((rptr.X + rptr.Width) / 2 - 1), y), new Point((int)rptr.Right, y), listStyle.SeparatorColor, separatorRightColor));
-				int sy = (int)(rect.Y + szst.Height + szpaht.Height + 10);
-				int msx = (int)((rptr.X + rptr.Width) / 2);
-				g.DrawLine(penLeft, rptr.X + 1, sy, msx, sy);
-				g.DrawLine(penRight, msx, sy, (int)rptr.X + rptr.Width, sy);
+				using (LinearGradientBrush brushLeft = new LinearGradientBrush(new Point((int)rptr.X, y), new Point((int)((rptr.X + rptr.Width) / 2 + 1), y), separatorLeftColor, listStyle.SeparatorColor))
+				using (LinearGradientBrush brushRight = new LinearGradientBrush(new Point((int)((rptr.X + rptr.Width) / 2 - 1), y), new Point((int)rptr.Right, y), listStyle.SeparatorColor, separatorRightColor))
+				using (Pen penLeft = new Pen(brushLeft))
+				using (Pen penRight = new Pen(brushRight))
+				{
+					int sy = (int)(rect.Y + szst.Height + szpaht.Height + 10);
+					int msx = (int)((rptr.X + rptr.Width) / 2);
+					g.DrawLine(penLeft, rptr.X + 1, sy, msx, sy);
+					g.DrawLine(penRight, msx, sy, (int)rptr.X + rptr.Width, sy);
+				}
 			}
 			g.DrawImage(image, rect.X, rect.Y, image.Width, image.Height);
 			g.DrawString(item.GetTitle(), listStyle.TitleFont, titleBrush, rstr, titleFormat);
@@ -295,6 +299,14 @@ namespace RecentFiles
 							}
 							ServiceManager.UIShell.OpenEditor(item.Path);
 						}
+						catch
+						{
+							// An open that fails leaves nothing pending.
+							openingPaths.Remove(item.Path);
+							if (openingPaths.Count == 0)
+								ServiceManager.Windows.WindowCreated -= OnWindowCreated;
+							throw;
+						}
 						finally
 						{
 							ServiceManager.Wait.Stop();
@@ -312,6 +324,10 @@ namespace RecentFiles
 		#region PRIVATE FUNCTIONS
 		private void ApplyStyle(ListStyle style)
 		{
+			// The brushes and pen of an earlier style are released before they are replaced.
+			titleBrush?.Dispose();
+			pathBrush?.Dispose();
+			focusPen?.Dispose();
 			titleBrush = new SolidBrush(style.TitleColor);
 			pathBrush = new SolidBrush(style.PathColor);
 			focusPen = new Pen(Style.FocusColor);
@@ -365,6 +381,7 @@ namespace RecentFiles
 				pathFormat.Dispose();
 				titleBrush.Dispose();
 				pathBrush.Dispose();
+				focusPen.Dispose();
 				// The provider is looked up only if the document service is loaded, so disposing
 				// does not depend on a service that never started.
 				IRecentFileProvider provider = ServiceManager.IsServiceLoaded(typeof(IDocumentService)) ? ServiceManager.Documents as IRecentFileProvider : null;
@@ -372,6 +389,8 @@ namespace RecentFiles
 				{
 					provider.ListChanged -= OnRecentListChanged;
 				}
+				if (openingPaths.Count > 0)
+					ServiceManager.Windows.WindowCreated -= OnWindowCreated;
 				if(refreshTimer != null)
 				{
 					refreshTimer.Dispose();
@@ -427,6 +446,7 @@ namespace RecentFiles
 				if (mw < minimalSize.Width)
 					mw = minimalSize.Width;
 			}
+			g.Dispose();
 			minimalSize = new Size(mw, MinimumSize.Height);
 			return minimalSize.Width;
 		}
@@ -456,6 +476,8 @@ namespace RecentFiles
 
 		private void Reload()
 		{
+			foreach (var item in Items)
+				((RecentFileItem)item).Dispose();
 			Items.Clear();
 			LoadRecentFiles();
 		}

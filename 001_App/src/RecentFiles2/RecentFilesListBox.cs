@@ -41,8 +41,9 @@ namespace RecentFiles2
 				get
 				{
 					// A file whose Source or Target element was empty keeps the Unknown type set
-					// by the constructor and so is never valid.
-					return SourceType != StorageType.Unknown && TargetType != StorageType.Unknown && !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Description) && (!string.IsNullOrEmpty(SourceLocation) || !string.IsNullOrEmpty(TargetLocation) || !string.IsNullOrEmpty(SourceSchemaName) || !string.IsNullOrEmpty(TargetSchemaName));
+					// by the constructor and so is never valid; nor is Project storage, which the
+					// list cannot show.
+					return SourceType != StorageType.Unknown && TargetType != StorageType.Unknown && SourceType != StorageType.Project && TargetType != StorageType.Project && !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Description) && (!string.IsNullOrEmpty(SourceLocation) || !string.IsNullOrEmpty(TargetLocation) || !string.IsNullOrEmpty(SourceSchemaName) || !string.IsNullOrEmpty(TargetSchemaName));
 				}
 			}
 
@@ -249,10 +250,10 @@ namespace RecentFiles2
 				}
 				catch (Exception ex)
 				{
-					// Only malformed XML and reader state errors mark a file as unreadable; any
-					// other exception, including I/O failures and a bad Category GUID
-					// (FormatException), propagates to the caller.
-					if (!(ex is XmlException) && !(ex is InvalidOperationException))
+					// Malformed XML, reader state errors, a bad Category GUID (FormatException)
+					// and a file that cannot be opened mark a file as unreadable; any other
+					// exception propagates to the caller.
+					if (!(ex is XmlException) && !(ex is InvalidOperationException) && !(ex is FormatException) && !(ex is IOException) && !(ex is UnauthorizedAccessException))
 					{
 						throw;
 					}
@@ -693,6 +694,13 @@ namespace RecentFiles2
 				pathBrush.Dispose();
 				labelBrush.Dispose();
 				valueBrush.Dispose();
+				focusPen.Dispose();
+				selectionBrush.Dispose();
+				ServiceManager.Options.OptionsChanged -= OnOptionsChanged;
+				if (openingFiles.Count > 0)
+				{
+					ServiceManager.Windows.WindowCreated -= OnWindowCreated;
+				}
 				// The document service may not exist yet, in which case the list was never
 				// subscribed to ListChanged and nothing is removed.
 				IRecentFileProvider recentFileProvider = (ServiceManager.IsServiceLoaded(typeof(IDocumentService)) ? (ServiceManager.Documents as IRecentFileProvider) : null);
@@ -780,7 +788,7 @@ namespace RecentFiles2
 				int upperHeight = selectionRect.Height * 2 / 3;
 				Rectangle gradientRect = new Rectangle(selectionRect.X + 1, selectionRect.Y + upperHeight, selectionRect.Width - 1, selectionRect.Height - upperHeight);
 				Rectangle solidRect = new Rectangle(selectionRect.X + 1, selectionRect.Y + 1, selectionRect.Width - 1, upperHeight);
-				LinearGradientBrush gradientBrush = new LinearGradientBrush(new Point(0, gradientRect.Top), new Point(0, gradientRect.Top + upperHeight), theme.SelectionStartColor, theme.SelectionEndColor);
+				LinearGradientBrush gradientBrush = new LinearGradientBrush(new Point(0, gradientRect.Top), new Point(0, gradientRect.Bottom), theme.SelectionStartColor, theme.SelectionEndColor);
 				try
 				{
 					graphics.FillRectangle(gradientBrush, gradientRect);
@@ -803,12 +811,16 @@ namespace RecentFiles2
 				int lineY = (int)descriptionRect.Y + 10;
 				// The separator is two half lines that fade from the background color to the
 				// separator color at the middle and back, so each end blends into the background.
-				Pen leftPen = new Pen(new LinearGradientBrush(new Point((int)descriptionRect.X, lineY), new Point((int)((descriptionRect.X + descriptionRect.Width) * 0.5) + 1, lineY), separatorStartColor, Theme.SeparatorColor));
-				Pen rightPen = new Pen(new LinearGradientBrush(new Point((int)((descriptionRect.X + descriptionRect.Width) * 0.5) - 1, lineY), new Point((int)descriptionRect.Right, lineY), Theme.SeparatorColor, separatorEndColor));
-				int separatorY = (int)((float)bounds.Y + titleSize.Height + descriptionSize.Height + (float)imageHeight + 10f + 15f);
-				int middleX = (int)((descriptionRect.X + descriptionRect.Width) * 0.5);
-				graphics.DrawLine(leftPen, descriptionRect.X + 1f, separatorY, middleX, separatorY);
-				graphics.DrawLine(rightPen, middleX, separatorY, (int)descriptionRect.X + descriptionRect.Width, separatorY);
+				using (LinearGradientBrush leftBrush = new LinearGradientBrush(new Point((int)descriptionRect.X, lineY), new Point((int)((descriptionRect.X + descriptionRect.Width) * 0.5) + 1, lineY), separatorStartColor, Theme.SeparatorColor))
+				using (LinearGradientBrush rightBrush = new LinearGradientBrush(new Point((int)((descriptionRect.X + descriptionRect.Width) * 0.5) - 1, lineY), new Point((int)descriptionRect.Right, lineY), Theme.SeparatorColor, separatorEndColor))
+				using (Pen leftPen = new Pen(leftBrush))
+				using (Pen rightPen = new Pen(rightBrush))
+				{
+					int separatorY = (int)((float)bounds.Y + titleSize.Height + descriptionSize.Height + (float)imageHeight + 10f + 15f);
+					int middleX = (int)((descriptionRect.X + descriptionRect.Width) * 0.5);
+					graphics.DrawLine(leftPen, descriptionRect.X + 1f, separatorY, middleX, separatorY);
+					graphics.DrawLine(rightPen, middleX, separatorY, (int)descriptionRect.X + descriptionRect.Width, separatorY);
+				}
 			}
 			graphics.DrawString(name, Theme.TitleFont, titleBrush, titleRect, ellipsisFormat);
 			graphics.DrawString(description, Theme.PathFont, pathBrush, descriptionRect, pathFormat);
@@ -987,6 +999,16 @@ namespace RecentFiles2
 							openingFiles.Add(item.FullPath);
 							ServiceManager.UIShell.OpenEditor(item.FullPath, null, Guid.Empty, null, null, null, true);
 						}
+						catch
+						{
+							// An open that fails leaves nothing pending.
+							openingFiles.Remove(item.FullPath);
+							if (openingFiles.Count == 0)
+							{
+								ServiceManager.Windows.WindowCreated -= OnWindowCreated;
+							}
+							throw;
+						}
 						finally
 						{
 							ServiceManager.Wait.Stop();
@@ -1089,6 +1111,13 @@ namespace RecentFiles2
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void CreateBrushes(ThemeDefaults style)
 		{
+			// The brushes and pen of an earlier theme are released before they are replaced.
+			titleBrush?.Dispose();
+			pathBrush?.Dispose();
+			labelBrush?.Dispose();
+			valueBrush?.Dispose();
+			focusPen?.Dispose();
+			selectionBrush?.Dispose();
 			titleBrush = new SolidBrush(style.TitleColor);
 			pathBrush = new SolidBrush(style.PathColor);
 			labelBrush = new SolidBrush(style.TextColor);
@@ -1109,7 +1138,7 @@ namespace RecentFiles2
 			if (badge != null)
 			{
 				graphics.DrawImage(badge.Image, imageLocation);
-				graphics.DrawString(badge.Name, Theme.UiBoldFont, new SolidBrush(Theme.MutedTextColor), textLocation);
+				graphics.DrawString(badge.Name, Theme.UiBoldFont, valueBrush, textLocation);
 			}
 		}
 
@@ -1199,6 +1228,7 @@ namespace RecentFiles2
 					maxWidth = minimalSize.Width;
 				}
 			}
+			graphics.Dispose();
 			minimalSize = new Size(maxWidth, MinimumSize.Height);
 			return minimalSize.Width;
 		}

@@ -32,6 +32,7 @@ namespace StartPageControls
         private static int borderWidth = 16;
         private static int captionHeight = 43;
         private static int bottomBorderHeight = 16;
+        private static int instanceCount;
 
         private TiledBackgroundPanel mainPanel;
         private TiledBackgroundPanel headerPanel;
@@ -47,6 +48,7 @@ namespace StartPageControls
         public StartPageBaseControl()
 			: base()
         {
+            instanceCount++;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -207,9 +209,9 @@ namespace StartPageControls
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !IsDisposed && --instanceCount == 0)
             {
-                // The shared static brushes are disposed along with any single instance and set to
+                // The shared static brushes are disposed along with the last instance and set to
                 // null. The caption font and the bitmaps are not disposed here.
                 if (backBrush != null)
                 {
@@ -549,6 +551,7 @@ namespace StartPageControls
                 if (content != null)
                 {
                     content.Frame = null;
+                    content.ContentResized -= InnerContentResized;
                 }
 
                 content = value;
@@ -565,7 +568,6 @@ namespace StartPageControls
                         control.Height + captionHeight + bottomBorderHeight - frameInset * 2);
                     control.Location = new Point(borderWidth - frameInset, captionHeight - frameInset);
                     control.Parent = this;
-                    // The handler from a replaced content is never removed here.
                     content.ContentResized += InnerContentResized;
                 }
             }
@@ -680,9 +682,9 @@ namespace StartPageControls
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Point ScrollToControl(Control activeControl)
         {
-            // Returning the origin stops the scrollable container from jumping to a child when
-            // that child gets focus.
-            return new Point(0);
+            // Returning the current scroll position stops the scrollable container from jumping to
+            // a child when that child gets focus.
+            return AutoScrollPosition;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -60,6 +60,7 @@ namespace App.DataGenerator
 							this.ReadSettings(settingsReader, item);
 						}
 						catch (InvalidOperationException) { return null; }
+						catch (FormatException) { return null; }
 						break;
 					}
 				}
@@ -148,12 +149,11 @@ namespace App.DataGenerator
 				builder.ConnectionString = connectionString;
 				object server;
 				// Tries keys in this order, Data Source, then Server, then Host; the first present
-				// wins. If none is found, server stays null and ToString throws
-				// NullReferenceException, which is not caught here.
+				// wins. If none is found, the address is empty.
 				if (!builder.TryGetValue("Data Source", out server) && !builder.TryGetValue("Server", out server))
 					builder.TryGetValue("Host", out server);
 				object port;
-				string address = server.ToString();
+				string address = Convert.ToString(server);
 				// Appends the port when given, for example "db1" plus port 3306 gives "db1:3306".
 				if (builder.TryGetValue("Port", out port))
 					address += string.Format(":{0}", port);

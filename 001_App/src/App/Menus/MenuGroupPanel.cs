@@ -275,7 +275,9 @@ namespace App.Menus
 
 		public void ClearItems()
 		{
-			// Controls.Clear removes the items without disposing them.
+			// Controls.Clear removes the items without disposing them, so they are disposed here.
+			foreach (CommandItem item in items)
+				item.Dispose();
 			itemsPanel.Controls.Clear();
 			items.Clear();
 		}

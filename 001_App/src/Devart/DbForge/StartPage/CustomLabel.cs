@@ -175,8 +175,8 @@ namespace Devart.DbForge.StartPage {
         if (icn != null) {
           e.Graphics.DrawImage(
             icn,
-            e.ClipRectangle.X,
-            e.ClipRectangle.Y + (e.ClipRectangle.Height - icn.Height) / 2,
+            0,
+            (this.Height - icn.Height) / 2,
             icn.Width,
             icn.Height
           );

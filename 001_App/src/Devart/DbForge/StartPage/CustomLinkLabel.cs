@@ -13,6 +13,7 @@ namespace Devart.DbForge.StartPage {
     private Color focusedLinkColor;
     private Color pressedLinkColor;
     private EventHandler linkClicked;
+    private bool pressed;
     #endregion Fields
 
     /// <summary>
@@ -52,12 +53,38 @@ namespace Devart.DbForge.StartPage {
 
     #endregion Style Properties
 
+    /// <summary>
+    /// The pressed colour while the mouse is down, the focused colour while focused, else the link
+    /// colour; an empty focused or pressed colour falls back to the next one.
+    /// </summary>
+    protected override Color GetTextColor() {
+      if (pressed && !pressedLinkColor.IsEmpty)
+        return pressedLinkColor;
+      if (Focused && !focusedLinkColor.IsEmpty)
+        return focusedLinkColor;
+      return linkColor;
+    }
+
+    protected override void OnGotFocus(EventArgs e) {
+      base.OnGotFocus(e);
+      Invalidate();
+    }
+
+    protected override void OnLostFocus(EventArgs e) {
+      base.OnLostFocus(e);
+      Invalidate();
+    }
+
     protected override void OnMouseDown(MouseEventArgs e) {
       base.OnMouseDown(e);
+      pressed = true;
+      Invalidate();
     }
 
     protected override void OnMouseUp(MouseEventArgs e) {
       base.OnMouseUp(e);
+      pressed = false;
+      Invalidate();
       // Fires on every mouse-up over the control, for any button and even if the press started
       // elsewhere.
       if (linkClicked != null)
