@@ -7,7 +7,7 @@ using Devart.DbForge.Snapshot;
 using Devart.Shell;
 using Xunit;
 using DataGenerationList = App.DataGenerator.DataGeneratorFileLoader;
-using ProjectItem = RecentFiles2.RecentFilesListBox.RecentFileItem;
+using ProjectItem = RecentProjects.RecentFilesListBox.RecentFileItem;
 
 namespace Tests.App {
    public class RecentProjectTests {
@@ -260,7 +260,7 @@ namespace Tests.App {
 
       static ProjectItem[] Load(TestShell test, params string[] files) {
          File.WriteAllLines(test.RecentList, files);
-         var list = new RecentFiles2.RecentFilesListBox(ServiceManager.Container, null) { TypeName = ".scomp" };
+         var list = new RecentProjects.RecentFilesListBox(ServiceManager.Container, null) { TypeName = ".scomp" };
          list.Fill();
          return list.Items.Cast<ProjectItem>().ToArray();
       }

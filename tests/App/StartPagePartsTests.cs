@@ -9,8 +9,6 @@ using Devart.DbForge.SqlComplete.AddIn;
 using Devart.DbForge.StartPage;
 using Devart.Shell;
 using ImageControls;
-using lhNEXE7q6RClEEFwW7;
-using pGgoLHoQtku8FF1fDm;
 using Xunit;
 
 namespace Tests.App {

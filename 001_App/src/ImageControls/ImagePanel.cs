@@ -1,10 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ImageControls;
 using DevExpress.XtraEditors;
-using kAWbawpGBuufnFDJJD;
-using pGgoLHoQtku8FF1fDm;
 
 namespace ImageControls;
 

@@ -6,7 +6,7 @@ using App.Menus;
 using App.StartPage;
 using Devart.Shell;
 using Devart.Shell.Common.Utils;
-using wmUaaN1NIGu4UovvHd;
+using Styling;
 
 namespace StartPageControls
 {

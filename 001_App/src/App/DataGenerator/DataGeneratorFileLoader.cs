@@ -7,8 +7,8 @@ using Devart.DbForge;
 using Devart.Shell;
 using Devart.Shell.Common;
 using Devart.Shell.Common.Utils;
-using RecentFiles2;
-using wmUaaN1NIGu4UovvHd;
+using RecentProjects;
+using Styling;
 
 namespace App.DataGenerator
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using lhNEXE7q6RClEEFwW7;
 using ImageControls;
 using Devart.Shell;
 using Devart.Shell.Common.Utils;

@@ -1,7 +1,6 @@
 using System;
-using kAWbawpGBuufnFDJJD;
 
-namespace pGgoLHoQtku8FF1fDm;
+namespace ImageControls;
 
 /// <summary>
 /// Carries whether ApplyImage changed the panel's size.

@@ -1,9 +1,7 @@
 using System.Drawing;
 using Devart.Shell;
-using Styling;
-using wmUaaN1NIGu4UovvHd;
 
-namespace wmUaaN1NIGu4UovvHd;
+namespace Styling;
 
 /// <summary>
 /// Default text colours and interface fonts; fields are public and mutable.

@@ -1,4 +1,4 @@
-namespace kAWbawpGBuufnFDJJD;
+namespace ImageControls;
 
 /// <summary>
 /// Whether fitting a panel to a new image changed its width or height.

@@ -1,4 +1,4 @@
-namespace RecentFiles2
+namespace RecentProjects
 {
 	using DevExpress.XtraEditors;
 	using DevExpress.XtraEditors.Controls;
@@ -16,7 +16,7 @@ namespace RecentFiles2
 	using System.Reflection;
 	using System.Windows.Forms;
 	using System.Xml;
-	using wmUaaN1NIGu4UovvHd;
+	using Styling;
 
 	internal partial class RecentFilesListBox : ActionListBox, IRecentFilesView
 	{
