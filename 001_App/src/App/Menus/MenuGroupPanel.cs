@@ -66,8 +66,8 @@ namespace App.Menus
 			WinUtils.FixFPU();
 			
 			SetItemFont(new Font("Tahoma", 10f, FontStyle.Regular));
-			SetItemBackColor(CommandItem.ka3vbGyie1);
-			SetItemForeColor(CommandItem.ybNvB6JbDx);
+			SetItemBackColor(CommandItem.DefaultItemBackColor);
+			SetItemForeColor(CommandItem.DefaultItemForeColor);
 
 			ResumeLayout(false);
 			PerformLayout();
@@ -150,7 +150,7 @@ namespace App.Menus
 				itemBackColor = color;
 				foreach (CommandItem item in items)
 				{
-					item.BgSneSwjSO(color);
+					item.SetBackColor(color);
 				}
 			}
 		}
@@ -167,7 +167,7 @@ namespace App.Menus
 				itemForeColor = color;
 				foreach (CommandItem item in items)
 				{
-					item.VxLnq4bvdg(color);
+					item.SetForeColor(color);
 				}
 			}
 		}
@@ -187,7 +187,7 @@ namespace App.Menus
 					// A null selected colour leaves the existing items' selected colour as it was.
 					if (itemSelectedColor.HasValue)
 					{
-						item.igSnCnLfia(itemSelectedColor.Value);
+						item.SetSelectedColor(itemSelectedColor.Value);
 					}
 				}
 			}
@@ -249,22 +249,22 @@ namespace App.Menus
 				return null;
 			}
 			CommandItem item = new CommandItem(command, text, order, image, hoverImage);
-			item.ScGnMZUsBl(recentFileProvider, recentFile, recentIndex, option);
-			item.WJfnOcwQJY(GetItemFont());
-			item.BgSneSwjSO(GetItemBackColor());
-			item.VxLnq4bvdg(GetItemForeColor());
+			item.SetRecentFile(recentFileProvider, recentFile, recentIndex, option);
+			item.SetFont(GetItemFont());
+			item.SetBackColor(GetItemBackColor());
+			item.SetForeColor(GetItemForeColor());
 			if (GetItemSelectedColor().HasValue)
 			{
 				if (GetItemSelectedColor().HasValue)
 				{
-					item.igSnCnLfia(GetItemSelectedColor().Value);
+					item.SetSelectedColor(GetItemSelectedColor().Value);
 				}
 			}
 			if (GetItemBorderColor().HasValue)
 			{
 				if (GetItemBorderColor().HasValue)
 				{
-					item.nY7nimY6Ph(new Color?(GetItemBorderColor().Value));
+					item.SetBorderColor(new Color?(GetItemBorderColor().Value));
 				}
 			}
 			itemsPanel.Controls.Add(item);
@@ -285,7 +285,7 @@ namespace App.Menus
 		{
 			// Items are re-sorted on every call, so display order follows the order key, not
 			// insertion order. List.Sort is unstable, so items with equal keys may swap places.
-			items.Sort((x, y) => x.a3knKgbeVs().CompareTo(y.a3knKgbeVs()));
+			items.Sort((x, y) => x.GetOrder().CompareTo(y.GetOrder()));
 			int num = 0;
 			maxItemWidth = 0;
 			for (int i = 0; i < items.Count; i++)
@@ -355,7 +355,7 @@ namespace App.Menus
 			{
 				// Items are kept at least 5 px from the left edge, whatever the indent.
 				item.Left = Math.Max(5, GetItemIndent());
-				item.rlbnjAeNcG();
+				item.UpdateSize();
 				num += item.Height;
 			}
 			// Content height is title bottom plus one spacing, the item heights and 5 px. Title
