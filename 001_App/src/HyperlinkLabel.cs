@@ -7,9 +7,9 @@ using System.Windows.Forms;
 internal sealed class HyperlinkLabel : TextLabelBase
 {
   private Image backupImage;
-  private bool enabled;
+  private bool hoverActive;
   private string navigateUrl;
-  private Image image;
+  private Image hoverImage;
 
   public HyperlinkLabel() {
   }
@@ -20,22 +20,22 @@ internal sealed class HyperlinkLabel : TextLabelBase
   }
 
   public Image HoverImage {
-    get { return image; }
-    set { image = value; }
+    get { return hoverImage; }
+    set { hoverImage = value; }
   }
 
   public bool HoverActive {
-    get { return enabled; }
+    get { return hoverActive; }
     set {
-      enabled = value;
+      hoverActive = value;
       // The hover state is applied at once, so a caller can force the hover look without the
       // mouse.
-      ApplyHoverState(enabled);
+      ApplyHoverState(hoverActive);
     }
   }
 
-  internal void ApplyHoverState(bool enabled) {
-    if (enabled) {
+  internal void ApplyHoverState(bool hover) {
+    if (hover) {
       this.Cursor = Cursors.Hand;
       // The current image is saved only once, so repeated calls never overwrite the original with
       // the hover image.
@@ -55,13 +55,13 @@ internal sealed class HyperlinkLabel : TextLabelBase
   
   protected override void OnMouseEnter(EventArgs e) {
     // While HoverActive is on, mouse moves leave the forced hover look in place.
-    if (this.Enabled && !enabled)
+    if (this.Enabled && !hoverActive)
       ApplyHoverState(true);
     base.OnMouseEnter(e);
   }
 
   protected override void OnMouseLeave(EventArgs e) {
-    if (this.Enabled && !enabled)
+    if (this.Enabled && !hoverActive)
       ApplyHoverState(false);
     base.OnMouseLeave(e);
   }

@@ -13,37 +13,37 @@ internal class ImagePanel : XtraScrollableControl
 	{
 		DoubleBuffered = true;
 		BackgroundImageLayout = ImageLayout.None;
-		base.Size = new Size(32, 32);
+		Size = new Size(32, 32);
 	}
 
 	public Image ReadImage()
 	{
-		return base.BackgroundImage;
+		return BackgroundImage;
 	}
 
-	public void ApplyImage(Image e)
+	public void ApplyImage(Image image)
 	{
 		// Capture the old size first so the event can report whether fitting to the new image
 		// changed it.
-		int width = base.Width;
-		int height = base.Height;
-		base.BackgroundImage = e;
+		int width = Width;
+		int height = Height;
+		BackgroundImage = image;
 		// A null image clears the picture but keeps the current size, so the event then reports
 		// Unchanged.
-		if (e != null)
+		if (image != null)
 		{
-			base.Width = e.Width;
-			base.Height = e.Height;
+			Width = image.Width;
+			Height = image.Height;
 		}
-		OnImageSizeChanged((height != base.Height || width != base.Width) ? ImageSizeState.Changed : ImageSizeState.Unchanged);
+		OnImageSizeChanged((height != Height || width != Width) ? ImageSizeState.Changed : ImageSizeState.Unchanged);
 	}
 
-	private void OnImageSizeChanged(ImageSizeState e)
+	private void OnImageSizeChanged(ImageSizeState state)
 	{
 		// No listeners means no event is raised.
-		if (this.ImageSizeChanged != null)
+		if (ImageSizeChanged != null)
 		{
-			this.ImageSizeChanged(this, new ImageSizeChangedArgs(e));
+			ImageSizeChanged(this, new ImageSizeChangedArgs(state));
 		}
 	}
 }

@@ -9,12 +9,12 @@ internal class ImageSizeChangedArgs : EventArgs
 {
 	private ImageSizeState state;
 
-	public ImageSizeChangedArgs(ImageSizeState e)
+	public ImageSizeChangedArgs(ImageSizeState state)
 	{
-		state = e;
+		this.state = state;
 	}
 
-	public ImageSizeState Properties
+	public ImageSizeState State
 	{
 		get
 		{

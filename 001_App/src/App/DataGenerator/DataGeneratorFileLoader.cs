@@ -24,14 +24,14 @@ namespace App.DataGenerator
 		/// when a Settings element lacks a provider or connection string, or a value inside it
 		/// cannot be read, which drops the file from the list.
 		/// </summary>
-		protected override RecentFileItem LoadFileInfo(string e)
+		protected override RecentFileItem LoadFileInfo(string fileName)
 		{
 			RecentFileItem item = new RecentFileItem();
 			// The project is one side of the item (the data generator) and its database the other.
-			item.FullPath = e;
-			item.Name = Path.GetFileName(e);
-			item.Description = Path.GetDirectoryName(e);
-			item.LastModified = File.GetLastWriteTime(e).ToString();
+			item.FullPath = fileName;
+			item.Name = Path.GetFileName(fileName);
+			item.Description = Path.GetDirectoryName(fileName);
+			item.LastModified = File.GetLastWriteTime(fileName).ToString();
 			item.SourceCaption = " ";
 			item.SourceLocation = "            dbForge";
 			item.SourceType = StorageType.Type;
@@ -44,7 +44,7 @@ namespace App.DataGenerator
 			XmlTextReader reader = null;
 			try
 			{
-				reader = new XmlTextReader(new StreamReader(e));
+				reader = new XmlTextReader(new StreamReader(fileName));
 				// Disables external resolution so DTDs and entities in project files are not
 				// fetched.
 				reader.XmlResolver = null;
@@ -113,27 +113,27 @@ namespace App.DataGenerator
 			ReadServer(connectionString, item, provider);
 		}
 
-		protected override string GetTitle(StorageType e)
+		protected override string GetTitle(StorageType storageType)
 		{
-			if (e == StorageType.Type)
+			if (storageType == StorageType.Type)
 				return string.Empty;
-			return base.GetTitle(e);
+			return base.GetTitle(storageType);
 		}
 
-		protected override Image GetImage(StorageType e)
+		protected override Image GetImage(StorageType storageType)
 		{
-			if (e == StorageType.Type)
+			if (storageType == StorageType.Type)
 				return Resource.data_generator;
-			return base.GetImage(e);
+			return base.GetImage(storageType);
 		}
 
-		private static IDatabaseProvider ReadProvider(XmlReader e)
+		private static IDatabaseProvider ReadProvider(XmlReader reader)
 		{
 			try
 			{
 				// An unknown provider name makes the service throw MessageException, which is
 				// treated here as a missing provider.
-				return ServiceManager.GetService<IDatabaseProviderService>()[e.ReadString()];
+				return ServiceManager.GetService<IDatabaseProviderService>()[reader.ReadString()];
 			}
 			catch (MessageException)
 			{

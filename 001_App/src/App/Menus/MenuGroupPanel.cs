@@ -49,7 +49,7 @@ namespace App.Menus
 			ForeColor = Color.FromArgb(193, 39, 45);
 
 			WinUtils.FixFPU();
-			Font = new Font("Tahoma", (float)fontSize, FontStyle.Regular);
+			Font = new Font("Tahoma", fontSize, FontStyle.Regular);
 
 			Controls.Add(titleLabel);
 			
@@ -255,17 +255,11 @@ namespace App.Menus
 			item.SetForeColor(GetItemForeColor());
 			if (GetItemSelectedColor().HasValue)
 			{
-				if (GetItemSelectedColor().HasValue)
-				{
-					item.SetSelectedColor(GetItemSelectedColor().Value);
-				}
+				item.SetSelectedColor(GetItemSelectedColor().Value);
 			}
 			if (GetItemBorderColor().HasValue)
 			{
-				if (GetItemBorderColor().HasValue)
-				{
-					item.SetBorderColor(new Color?(GetItemBorderColor().Value));
-				}
+				item.SetBorderColor(GetItemBorderColor());
 			}
 			itemsPanel.Controls.Add(item);
 			items.Add(item);
@@ -286,15 +280,15 @@ namespace App.Menus
 			// Items are re-sorted on every call, so display order follows the order key, not
 			// insertion order. List.Sort is unstable, so items with equal keys may swap places.
 			items.Sort((x, y) => x.GetOrder().CompareTo(y.GetOrder()));
-			int num = 0;
+			int top = 0;
 			maxItemWidth = 0;
 			for (int i = 0; i < items.Count; i++)
 			{
 				CommandItem item = items[i];
 				// Each item starts where the previous one ended plus the spacing. Two 24 px items
 				// with spacing 4 sit at y 0 and 28.
-				item.Location = new Point(GetItemIndent(), num);
-				num += item.Height + GetItemSpacing();
+				item.Location = new Point(GetItemIndent(), top);
+				top += item.Height + GetItemSpacing();
 				maxItemWidth = Math.Max(maxItemWidth, item.Width);
 			}
 		}
@@ -308,12 +302,12 @@ namespace App.Menus
 				// The decoration is centred vertically within the content height, not the panel
 				// height. Content 300 and image 100 give a top of 100; a taller image is clamped
 				// to 0 so it is never drawn above the top.
-				int num = (GetContentHeight() - decorationImage.Height) / 2;
-				if (num < 0)
+				int top = (GetContentHeight() - decorationImage.Height) / 2;
+				if (top < 0)
 				{
-					num = 0;
+					top = 0;
 				}
-				e.Graphics.DrawImage(decorationImage, new Point(ClientRectangle.Width - width, num));
+				e.Graphics.DrawImage(decorationImage, new Point(ClientRectangle.Width - width, top));
 			}
 		}
 
@@ -350,17 +344,17 @@ namespace App.Menus
 			// Leaves a 2 px margin on the right and bottom.
 			itemsPanel.Width = Width - 2;
 			itemsPanel.Height = Height - itemsPanel.Top - 2;
-			int num = 0;
+			int itemsHeight = 0;
 			foreach (CommandItem item in items)
 			{
 				// Items are kept at least 5 px from the left edge, whatever the indent.
 				item.Left = Math.Max(5, GetItemIndent());
 				item.UpdateSize();
-				num += item.Height;
+				itemsHeight += item.Height;
 			}
 			// Content height is title bottom plus one spacing, the item heights and 5 px. Title
 			// bottom 60, spacing 8 and three 24 px items give 60 + 8 + 72 + 5 = 145.
-			SetContentHeight(titleLabel.Bottom + GetItemSpacing() + num + 5);
+			SetContentHeight(titleLabel.Bottom + GetItemSpacing() + itemsHeight + 5);
 		}
 	}
 }
