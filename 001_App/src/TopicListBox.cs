@@ -15,27 +15,7 @@ internal sealed class TopicListBox : OwnerDrawListBase, IRecentFilesView
   private SolidBrush blue, black;
   private float pointsWidth;
 
-  private EventHandler contentResized;
-  public event EventHandler ContentResized {
-    add {
-      EventHandler handler = this.contentResized;
-      EventHandler assumed;
-      do {
-        assumed = handler;
-        EventHandler combined = (EventHandler)Delegate.Combine(assumed, value);
-        handler = System.Threading.Interlocked.CompareExchange(ref this.contentResized, combined, assumed);
-      } while (handler != assumed);
-    }
-    remove {
-      EventHandler handler = this.contentResized;
-      EventHandler assumed;
-      do {
-        assumed = handler;
-        EventHandler removed = (EventHandler)Delegate.Remove(assumed, value);
-        handler = System.Threading.Interlocked.CompareExchange(ref this.contentResized, removed, assumed);
-      } while (handler != assumed);
-    }
-  }
+  public event EventHandler ContentResized;
 
   public TopicListBox() {
     this.BackColor = Color.White;

@@ -81,7 +81,6 @@ namespace RecentProjects
 
 			public StorageType TargetType { get; set; }
 
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal static RecentFileItem Load(ISnapshotInfoReader snapshotInfoReader, string fileName)
 			{
 				if (!File.Exists(fileName))
@@ -590,12 +589,10 @@ namespace RecentProjects
 
 		public ThemeDefaults Theme
 		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			get
 			{
 				return theme;
 			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			set
 			{
 				theme = value;
@@ -606,12 +603,10 @@ namespace RecentProjects
 
 		public string TypeName
 		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			get
 			{
 				return typeName;
 			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			set
 			{
 				typeName = value;
@@ -620,19 +615,16 @@ namespace RecentProjects
 
 		public BackgroundFrame Frame
 		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			get
 			{
 				return frame;
 			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			set
 			{
 				frame = value;
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public RecentFilesListBox(IIocContainer iocContainer, ThemeDefaults theme)
 		{
 			// The null check replaces only the local parameter, so the default theme is what
@@ -683,7 +675,6 @@ namespace RecentProjects
 			ServiceManager.Options.OptionsChanged += OnOptionsChanged;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
@@ -717,7 +708,6 @@ namespace RecentProjects
 			base.Dispose(disposing);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnMeasureItem(MeasureItemEventArgs e)
 		{
 			if (e.Graphics != null && e.Index >= 0 && e.Index < Items.Count)
@@ -731,7 +721,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void PaintItem(ListBoxDrawItemEventArgs e)
 		{
 			Graphics graphics = e.Graphics;
@@ -915,7 +904,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override int IndexFromPointCustom(int x, int y)
 		{
 			// A hit only counts on the title text of an item; anywhere else returns -1, so
@@ -960,7 +948,6 @@ namespace RecentProjects
 			return index;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnItemClicked(int index)
 		{
 			if (index >= 0 && Items.Count > 0)
@@ -1022,7 +1009,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnWindowCreated(IWindow window)
 		{
 			if (window is IDocumentWindow documentWindow && openingFiles.Contains(documentWindow.Document.Moniker))
@@ -1035,7 +1021,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Left && Items.Count > 0)
@@ -1045,7 +1030,6 @@ namespace RecentProjects
 			base.OnMouseMove(e);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnMouseDoubleClick(MouseEventArgs e)
 		{
 			if (IndexFromPointCustom(e.X, e.Y) == -1)
@@ -1055,20 +1039,17 @@ namespace RecentProjects
 			base.OnMouseDoubleClick(e);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			Invalidate();
 			base.OnMouseDown(e);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual RecentFileItem LoadFileInfo(string fileName)
 		{
 			return RecentFileItem.Load(snapshotInfoReader, fileName);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual string GetTitle(StorageType storageType)
 		{
 			string result = null;
@@ -1087,7 +1068,6 @@ namespace RecentProjects
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual Image GetImage(StorageType storageType)
 		{
 			Image result = null;
@@ -1108,7 +1088,6 @@ namespace RecentProjects
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void CreateBrushes(ThemeDefaults style)
 		{
 			// The brushes and pen of an earlier theme are released before they are replaced.
@@ -1131,7 +1110,6 @@ namespace RecentProjects
 			separatorStartColor = (separatorEndColor = BackColor);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void DrawCategory(Graphics graphics, Guid categoryId, PointF imageLocation, PointF textLocation)
 		{
 			CategoryBadge badge = GetCategoryBadge(categoryId);
@@ -1142,7 +1120,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private CategoryBadge GetCategoryBadge(Guid categoryId)
 		{
 			// Only found categories are cached; a lookup that yields nothing is retried on every
@@ -1179,13 +1156,11 @@ namespace RecentProjects
 			return badge;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private SizeF MeasureTitle(Graphics graphics, string text, int width)
 		{
 			return graphics.MeasureString(text, Theme.TitleFont, width, ellipsisFormat);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private Size MeasureItemSize(int index, int width)
 		{
 			Size result = default(Size);
@@ -1210,7 +1185,6 @@ namespace RecentProjects
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private int CalculateMinimalWidth()
 		{
 			Fill();
@@ -1233,7 +1207,6 @@ namespace RecentProjects
 			return minimalSize.Width;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private int GetSourceTextWidth(Graphics graphics, int width, int descriptionWidth)
 		{
 			int valueWidth = GetValueWidth(width, GetLabelWidth(width, graphics));
@@ -1265,7 +1238,6 @@ namespace RecentProjects
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void LoadRecentFiles()
 		{
 			foreach (string path in ((IRecentFileProvider)ServiceManager.Documents).RecentFiles)
@@ -1292,7 +1264,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private bool HasMatchingExtension(string fileName)
 		{
 			// TypeName is compared with the extension including its dot, for example ".scomp"
@@ -1300,7 +1271,6 @@ namespace RecentProjects
 			return Path.GetExtension(fileName).Equals(TypeName, StringComparison.OrdinalIgnoreCase);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private int GetLabelWidth(int width, Graphics graphics)
 		{
 			float serverWidth = graphics.MeasureString(StudioSR.Server, Theme.UiFont, width).Width;
@@ -1320,7 +1290,6 @@ namespace RecentProjects
 			return (int)maxWidth + (int)spaceWidth;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private int GetValueWidth(int width, int labelWidth)
 		{
 			// Two icons, the arrow, two label columns, four spacings and 10 pixels of margin are
@@ -1330,7 +1299,6 @@ namespace RecentProjects
 			return (width - imageWidth * 2 - arrowImage.Width - labelWidth * 2 - imageSpacing * 4 - 10) / 2;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public void Fill()
 		{
 			Reload();
@@ -1339,14 +1307,12 @@ namespace RecentProjects
 			refreshPending = false;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void Reload()
 		{
 			((System.Collections.CollectionBase)Items).Clear();
 			LoadRecentFiles();
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void SubscribeToDocuments()
 		{
 			// When the document service is not created yet, subscription waits for ServiceCreated
@@ -1367,7 +1333,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnOptionsChanged(object sender, OptionsChangedEventArgs e)
 		{
 			// Only the Shell options group is watched, since it holds MruItemsCount, and only in
@@ -1379,13 +1344,11 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void ReadMaxItemsCount()
 		{
 			maxItemsCount = (int)ServiceManager.Options.GetValue("Shell", "MruItemsCount");
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnServiceCreated(Guid serviceId, object service)
 		{
 			if (serviceId == typeof(IDocumentService).GUID)
@@ -1395,7 +1358,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnRecentFilesChanged(object sender, EventArgs e)
 		{
 			// While hidden or disabled the reload is deferred to the timer, which reloads once the
@@ -1410,7 +1372,6 @@ namespace RecentProjects
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnRefreshTimerTick(object sender, EventArgs e)
 		{
 			if (CanFocus && refreshPending)

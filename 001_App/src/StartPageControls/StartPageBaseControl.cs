@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Windows.Forms;
 using Devart.Common;
 using Devart.Shell;
@@ -44,20 +42,17 @@ namespace StartPageControls
         private bool fillPending;
         private bool paintEnabled = true;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public StartPageBaseControl()
 			: base()
         {
             instanceCount++;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void Initialize(string headerImage, string footerImage, string logoImage, AnchorStyles logoAnchor)
         {
             BuildLayout(headerImage, null, footerImage, null, logoImage, logoAnchor);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void BuildLayout(string headerImage, string backgroundImage, string footerImage, string footerStripeImage, string logoImage, AnchorStyles logoAnchor)
         {
             Size = new Size(640, 480);
@@ -199,14 +194,12 @@ namespace StartPageControls
             horizontalSizer.Width = 500;
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnDefaultStyleChanged(IVisualStyleService service)
 		{
 			base.OnDefaultStyleChanged(service);
 			this.BackColor = Color.White;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && !IsDisposed && --instanceCount == 0)
@@ -228,7 +221,6 @@ namespace StartPageControls
             base.Dispose(disposing);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected Panel GetMainPanel()
         {
             // This fails fast when layout has not been built. GetMainContainer returns null in
@@ -240,25 +232,21 @@ namespace StartPageControls
             return mainPanel;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected TiledBackgroundPanel GetMainContainer()
         {
             return mainPanel;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected int GetHeaderHeight()
         {
             return headerHeight;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected Panel GetFooterStripePanel()
         {
             return footerStripePanel;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected int GetFooterHeight()
         {
             if (footerPanel != null)
@@ -273,17 +261,14 @@ namespace StartPageControls
 
         protected virtual int MinWidth
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return 500; }
         }
 
         protected virtual int MinHeight
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return 400; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void ApplyMinimumSize()
         {
             paintEnabled = false;
@@ -301,13 +286,11 @@ namespace StartPageControls
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected bool IsRussianLocale()
         {
             return string.Compare(Shell.LocaleInfo.TwoLetterISOLanguageName, "ru", StringComparison.InvariantCultureIgnoreCase) == 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshContent(bool force)
         {
             // While the control cannot take focus (for example when hidden), the fill is deferred
@@ -332,23 +315,19 @@ namespace StartPageControls
                 paintEnabled = true;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void DoFillContent()
         {
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void DoArrangeContent()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             RefreshContent(true);
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void WndProc(ref Message m)
         {
             // WM_PAINT is swallowed and reported as handled while content is being filled or
@@ -361,7 +340,6 @@ namespace StartPageControls
             }
             base.WndProc(ref m);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected HyperlinkLabel AddPanelItem(int left, int top, string imageName, string hoverImageName, string url, AnchorStyles anchor, bool inHeader = false)
         {
             HyperlinkLabel item = CreateItem(left, top, imageName, hoverImageName, url, anchor);
@@ -383,7 +361,6 @@ namespace StartPageControls
             return item;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected HyperlinkLabel CreateItem(int left, int top, string imageName, string hoverImageName, string url, AnchorStyles anchor)
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
@@ -408,7 +385,6 @@ namespace StartPageControls
             return btnHelp;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool HandleFramePaint(ContentFrame frame, ref Message m)
         {
             switch (m.Msg)
@@ -530,21 +506,17 @@ namespace StartPageControls
         internal sealed class ContentFrame : Control, BackgroundFrame
         {
             private IRecentFilesView content;
-            private EventHandler contentResized;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public ContentFrame()
             {
                 Size = new Size(128, 128);
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public IRecentFilesView GetContent()
             {
                 return content;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public void SetContent(IRecentFilesView value)
             {
                 // The previous content is detached from this frame before it is replaced.
@@ -572,7 +544,6 @@ namespace StartPageControls
                 }
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public Size GetContentMinimumSize()
             {
                 // The content's minimum size is returned plus the frame decorations. Without
@@ -587,7 +558,6 @@ namespace StartPageControls
                 return Size;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public void DrawBackground(Control control, Graphics graphics, Rectangle clipRect, Point offset)
             {
                 // Child offsets are summed up to this frame. control must be a descendant,
@@ -613,7 +583,6 @@ namespace StartPageControls
                 graphics.Restore(callerState);
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public Color GetBackColor(float x, float y)
             {
                 // x and y are fractions of the center area. The tiny subtraction keeps a value of
@@ -624,7 +593,6 @@ namespace StartPageControls
                     captionHeight + (int)(centerHeight * (y - 1e-5f)));
             }
 
-			[MethodImpl(MethodImplOptions.NoInlining)]
             protected override void WndProc(ref Message m)
             {
                 if (HandleFramePaint(this, ref m))
@@ -634,52 +602,17 @@ namespace StartPageControls
                 base.WndProc(ref m);
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private void InnerContentResized(object sender, EventArgs e)
             {
-                if (contentResized != null)
+                if (ContentResized != null)
                 {
-                    contentResized(sender, e);
+                    ContentResized(sender, e);
                 }
             }
 
-            public event EventHandler ContentResized
-            {
-                [MethodImpl(MethodImplOptions.NoInlining)]
-                add
-                {
-                    // Lock-free add: the combine is retried until no other thread has swapped the
-                    // delegate in between.
-                    EventHandler expected;
-                    EventHandler current = contentResized;
-                    do
-                    {
-                        expected = current;
-                        EventHandler combined =
-                            (EventHandler)Delegate.Combine(expected, value);
-                        current = Interlocked.CompareExchange(ref contentResized, combined,
-                            expected);
-                    } while (current != expected);
-                }
-                [MethodImpl(MethodImplOptions.NoInlining)]
-                remove
-                {
-                    // Lock-free remove, using the same compare-exchange retry as add.
-                    EventHandler expected;
-                    EventHandler current = contentResized;
-                    do
-                    {
-                        expected = current;
-                        EventHandler reduced =
-                            (EventHandler)Delegate.Remove(expected, value);
-                        current = Interlocked.CompareExchange(ref contentResized, reduced,
-                            expected);
-                    } while (current != expected);
-                }
-            }
+            public event EventHandler ContentResized;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Point ScrollToControl(Control activeControl)
         {
             // Returning the current scroll position stops the scrollable container from jumping to
@@ -687,7 +620,6 @@ namespace StartPageControls
             return AutoScrollPosition;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);

@@ -23,7 +23,6 @@ namespace Devart.DbForge.StartPage {
 
     private Image icon;
     private bool autoSize = false;
-    private PaintEventHandler paintBackground;
 
     private int imageId = -1;
     #endregion Fields
@@ -166,8 +165,8 @@ namespace Devart.DbForge.StartPage {
     }
 
     protected override void OnPaint(PaintEventArgs e) {
-      if (paintBackground != null)
-        paintBackground(this, e);
+      if (PaintBackground != null)
+        PaintBackground(this, e);
 
       int dx = 0;
       if (imageId >= 0) {
@@ -217,7 +216,7 @@ namespace Devart.DbForge.StartPage {
       }
 
       else if (m.Msg == WM_ERASEBKGND) {
-        if (paintBackground == null) {
+        if (PaintBackground == null) {
           using (Graphics g = Graphics.FromHwnd(m.HWnd))
           using (SolidBrush brush = new SolidBrush(this.BackColor))
             g.FillRectangle(brush, new Rectangle(Point.Empty, this.Size));
@@ -234,27 +233,6 @@ namespace Devart.DbForge.StartPage {
     /// <summary>
     /// Occurs when the paint background is in use.
     /// </summary>
-    public event PaintEventHandler PaintBackground {
-      add {
-        // Lock-free add: retries until no other thread has swapped the delegate between the read
-        // and the exchange.
-        PaintEventHandler handler = paintBackground;
-        PaintEventHandler assumed;
-        do {
-          assumed = handler;
-          PaintEventHandler combined = (PaintEventHandler) Delegate.Combine(assumed, value);
-          handler = System.Threading.Interlocked.CompareExchange(ref paintBackground, combined, assumed);
-        } while (handler != assumed);
-      }
-      remove {
-        PaintEventHandler handler = paintBackground;
-        PaintEventHandler assumed;
-        do {
-          assumed = handler;
-          PaintEventHandler removed = (PaintEventHandler) Delegate.Remove(assumed, value);
-          handler = System.Threading.Interlocked.CompareExchange(ref paintBackground, removed, assumed);
-        } while (handler != assumed);
-      }
-    }
+    public event PaintEventHandler PaintBackground;
   }
 }

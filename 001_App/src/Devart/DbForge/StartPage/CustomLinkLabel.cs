@@ -12,7 +12,6 @@ namespace Devart.DbForge.StartPage {
     private Color linkColor;
     private Color focusedLinkColor;
     private Color pressedLinkColor;
-    private EventHandler linkClicked;
     private bool pressed;
     #endregion Fields
 
@@ -87,31 +86,11 @@ namespace Devart.DbForge.StartPage {
       Invalidate();
       // Fires on every mouse-up over the control, for any button and even if the press started
       // elsewhere.
-      if (linkClicked != null)
-        linkClicked(this, EventArgs.Empty);
+      if (LinkClicked != null)
+        LinkClicked(this, EventArgs.Empty);
     }
 
     /// <summary>Occurs when a <see cref="CustomLinkLabel">CustomLinkLabel</see> is clicked.</summary>
-    public event EventHandler LinkClicked {
-      // Same compare-and-swap loop as the other events, so concurrent subscribers are never lost.
-      add {
-        EventHandler handler = this.linkClicked;
-        EventHandler assumed;
-        do {
-          assumed = handler;
-          EventHandler combined = (EventHandler) Delegate.Combine(assumed, value);
-          handler = System.Threading.Interlocked.CompareExchange(ref this.linkClicked, combined, assumed);
-        } while (handler != assumed);
-      }
-      remove {
-        EventHandler handler = this.linkClicked;
-        EventHandler assumed;
-        do {
-          assumed = handler;
-          EventHandler removed = (EventHandler) Delegate.Remove(assumed, value);
-          handler = System.Threading.Interlocked.CompareExchange(ref this.linkClicked, removed, assumed);
-        } while (handler != assumed);
-      }
-    }
+    public event EventHandler LinkClicked;
   }
 }
