@@ -125,12 +125,12 @@ internal sealed class TopicListBox : OwnerDrawListBase, IRecentFilesView
     if (index >= Items.Count) index = -1;
     if (index >= 0) {
       using (Graphics g = this.CreateGraphics()) {
-        bool dummy;
+        bool obscure;
         SizeF sz1;
         // ushort.MaxValue stands for unlimited width, so only a name that is really long gets
         // truncated.
-        sz1 = MeasureText(g, ((HelpTopic)Items[index]).Name, ushort.MaxValue, out dummy);
-        if (dummy)
+        sz1 = MeasureText(g, ((HelpTopic)Items[index]).Name, ushort.MaxValue, out obscure);
+        if (obscure)
           sz1.Width += pointsWidth;
 
         // Only a click on the name itself counts as a hit; clicks to the right of it or in the

@@ -131,13 +131,13 @@ namespace RecentFiles
 			int xtSize = rect.Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0) - 10;
 			SizeF szlm = g.MeasureString(Devart.DbForge.StudioSR.LastModified + " " + item.GetLastModified(), Style.PathFont, xtSize);
 			SizeF szst = MeasureTitle(g, item.GetTitle(), xtSize - (int)szlm.Width - imageIndent);
-			SizeF szpaht = g.MeasureString(item.Path, Style.PathFont, xtSize, pathFormat);
+			SizeF szpath = g.MeasureString(item.Path, Style.PathFont, xtSize, pathFormat);
 			// Centers the title and path block against the image height, e.g. image 48, title 16
 			// and path 14 give an offset of 9; with no image the offset is 5.
-			int offset = image != null ? (image.Height - (int)(szst.Height + szpaht.Height)) / 2 : 5;
+			int offset = image != null ? (image.Height - (int)(szst.Height + szpath.Height)) / 2 : 5;
 			// With an image the path band is at least two thirds of the image height, which pushes
 			// the separator below the image.
-			szpaht.Height = image != null ? Math.Max(szpaht.Height, image.Height * 2.0f / 3) : szpaht.Height;
+			szpath.Height = image != null ? Math.Max(szpath.Height, image.Height * 2.0f / 3) : szpath.Height;
 			RectangleF rstr = new RectangleF()
 				{
 					X = rect.Left + 5 + imageIndent,
@@ -150,7 +150,7 @@ namespace RecentFiles
 					X = rect.Left + 5 + imageIndent,
 					Y = rect.Top + offset + szst.Height,
 					Width = rect.Width,
-					Height = szpaht.Height
+					Height = szpath.Height
 				};
 			// The placeholder row shown when there are no recent files draws only its two lines,
 			// with no image, selection or separator.
@@ -197,7 +197,7 @@ namespace RecentFiles
 				using (Pen penLeft = new Pen(brushLeft))
 				using (Pen penRight = new Pen(brushRight))
 				{
-					int sy = (int)(rect.Y + szst.Height + szpaht.Height + 10);
+					int sy = (int)(rect.Y + szst.Height + szpath.Height + 10);
 					int msx = (int)((rptr.X + rptr.Width) / 2);
 					g.DrawLine(penLeft, rptr.X + 1, sy, msx, sy);
 					g.DrawLine(penRight, msx, sy, (int)rptr.X + rptr.Width, sy);
@@ -248,8 +248,8 @@ namespace RecentFiles
 							oy += MeasureItemSize(i, Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0)).Height;
 						}
 						int xtSize = Bounds.Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0) - 10;
-						SizeF szpaht = g.MeasureString(item.Path, listStyle.PathFont, xtSize, pathFormat);
-						int offset = item.GetImage() != null ? (item.GetImage().Height - (int)(szst.Height + szpaht.Height)) / 2 : 5;
+						SizeF szpath = g.MeasureString(item.Path, listStyle.PathFont, xtSize, pathFormat);
+						int offset = item.GetImage() != null ? (item.GetImage().Height - (int)(szst.Height + szpath.Height)) / 2 : 5;
 						oy += offset;
 						if (y < oy || y > oy + (int)szst.Height)
 							index = -1;
@@ -410,8 +410,8 @@ namespace RecentFiles
 			using (Graphics g = CreateGraphics())
 			{
 				SizeF szst = MeasureTitle(g, item.GetTitle(), width - imageIndent);
-				SizeF szpaht = g.MeasureString(item.GetDisplayPath(), listStyle.PathFont, width - imageIndent, pathFormat);
-				int h = (int)(szst.Height + szpaht.Height);
+				SizeF szpath = g.MeasureString(item.GetDisplayPath(), listStyle.PathFont, width - imageIndent, pathFormat);
+				int h = (int)(szst.Height + szpath.Height);
 				if (item.IsEmpty())
 				{
 					sz.Height = h + 10;
@@ -423,7 +423,7 @@ namespace RecentFiles
 					h = Math.Max(h, item.GetImage().Height);
 					sz.Height = h + 10 + 10;
 				}
-				sz.Width = (int)Math.Max(szst.Width, szpaht.Width) + 10;
+				sz.Width = (int)Math.Max(szst.Width, szpath.Width) + 10;
 			}
 			return sz;
 		}

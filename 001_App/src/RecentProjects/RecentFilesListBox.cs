@@ -283,8 +283,7 @@ namespace RecentProjects
 					{
 						// Only MessageException from the provider lookup is treated as "no
 						// provider"; the file is then skipped by the caller.
-						IDatabaseProvider result = ServiceManager.GetService<IDatabaseProviderService>()[reader.ReadString()];
-						return result;
+						return ServiceManager.GetService<IDatabaseProviderService>()[reader.ReadString()];
 					}
 					catch (MessageException)
 					{
@@ -469,28 +468,28 @@ namespace RecentProjects
 						dbConnectionStringBuilder.TryGetValue("Host", out host);
 					}
 					object port;
-					string text = Convert.ToString(host);
+					string location = Convert.ToString(host);
 					if (dbConnectionStringBuilder.TryGetValue("Port", out port))
 					{
 						// For example Server=db01 and Port=5432 give "db01:5432".
-						text += $":{port}";
+						location += $":{port}";
 					}
 					if (isSourceConnection)
 					{
-						info.SourceLocation = text;
+						info.SourceLocation = location;
 					}
 					else
 					{
-						info.TargetLocation = text;
+						info.TargetLocation = location;
 					}
 				}
 				catch (ArgumentException e)
 				{
 					Tracer.WriteException(e);
 				}
-				catch (NotSupportedException e2)
+				catch (NotSupportedException e)
 				{
-					Tracer.WriteException(e2);
+					Tracer.WriteException(e);
 				}
 			}
 		}
@@ -641,10 +640,10 @@ namespace RecentProjects
 			// must stay in the constructor.
 			Theme = theme;
 			openingFiles = new List<string>();
-			((BaseControl)this).BorderStyle = BorderStyles.NoBorder;
-			base.VariableItemHeight = true;
+			BorderStyle = BorderStyles.NoBorder;
+			VariableItemHeight = true;
 			Size = new Size(250, 300);
-			base.PaintItemBorder = true;
+			PaintItemBorder = true;
 			pathFormat = new StringFormat();
 			pathFormat.Trimming = StringTrimming.EllipsisPath;
 			pathFormat.FormatFlags = StringFormatFlags.NoWrap;
@@ -714,7 +713,7 @@ namespace RecentProjects
 			{
 				// The vertical scrollbar width is subtracted when visible so measured width
 				// matches the drawable area.
-				int width = Width - (base.ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0);
+				int width = Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0);
 				Size size = MeasureItemSize(e.Index, width);
 				e.ItemHeight = size.Height;
 				e.ItemWidth = width;
@@ -742,18 +741,18 @@ namespace RecentProjects
 			string sourceLocation = item.SourceLocation;
 			string targetSchemaName = item.TargetSchemaName;
 			string sourceSchemaName = item.SourceSchemaName;
-			int width = bounds.Width - (base.ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0) - 10;
+			int width = bounds.Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0) - 10;
 			SizeF lastModifiedSize = graphics.MeasureString(StudioSR.LastModified + " " + item.LastModified, Theme.PathFont, width);
 			SizeF titleSize = MeasureTitle(graphics, name, width - (int)lastModifiedSize.Width);
 			SizeF descriptionSize = graphics.MeasureString(description, Theme.PathFont, width, pathFormat);
-			RectangleF descriptionRect = new RectangleF
+			RectangleF titleRect = new RectangleF
 			{
 				X = bounds.Left + 5,
 				Y = bounds.Top + 5,
 				Width = titleSize.Width,
 				Height = titleSize.Height
 			};
-			RectangleF titleRect = descriptionRect;
+			RectangleF descriptionRect = titleRect;
 			descriptionRect.X = bounds.Left + 5;
 			descriptionRect.Y = bounds.Top + titleSize.Height + 5f;
 			descriptionRect.Width = bounds.Width;
@@ -767,7 +766,7 @@ namespace RecentProjects
 				return;
 			}
 			bool drawSeparator = true;
-			if (e.Index == base.SelectedIndex)
+			if (e.Index == SelectedIndex)
 			{
 				// Selection height covers title, description, icons, 5 pixels of spacing and 15
 				// more below; it must stay in step with MeasureItemSize.
@@ -805,7 +804,7 @@ namespace RecentProjects
 				using (Pen leftPen = new Pen(leftBrush))
 				using (Pen rightPen = new Pen(rightBrush))
 				{
-					int separatorY = (int)((float)bounds.Y + titleSize.Height + descriptionSize.Height + (float)imageHeight + 10f + 15f);
+					int separatorY = (int)(bounds.Y + titleSize.Height + descriptionSize.Height + imageHeight + 10f + 15f);
 					int middleX = (int)((descriptionRect.X + descriptionRect.Width) * 0.5);
 					graphics.DrawLine(leftPen, descriptionRect.X + 1f, separatorY, middleX, separatorY);
 					graphics.DrawLine(rightPen, middleX, separatorY, (int)descriptionRect.X + descriptionRect.Width, separatorY);
@@ -828,8 +827,8 @@ namespace RecentProjects
 			int lineHeight = (int)descriptionSize.Height;
 			// The upper row holds the location and the lower row the schema, placed one line apart
 			// and centered on the icon's vertical middle.
-			int upperY = (int)((float)bounds.Y + descriptionSize.Height + titleSize.Height + imageHeight / 2 - (float)lineHeight + 5f);
-			int lowerY = (int)((float)bounds.Y + descriptionSize.Height + titleSize.Height + imageHeight / 2 + 5f);
+			int upperY = (int)(bounds.Y + descriptionSize.Height + titleSize.Height + imageHeight / 2 - lineHeight + 5f);
+			int lowerY = (int)(bounds.Y + descriptionSize.Height + titleSize.Height + imageHeight / 2 + 5f);
 			int valueHeight = (int)titleSize.Height;
 			graphics.DrawImage(arrowImage, width / 2 - arrowImage.Width / 2, bounds.Y + (int)descriptionSize.Height + (int)titleSize.Height + 5 + (imageHeight - arrowImage.Height) / 2, arrowImage.Width, arrowImage.Height);
 			Image sourceImage = GetImage(item.SourceType);
@@ -900,7 +899,7 @@ namespace RecentProjects
 			{
 				// Last modified is right-aligned with a 5-pixel margin on the title's line; the
 				// title width was reduced by this text's width so the two do not overlap.
-				graphics.DrawString(StudioSR.LastModified + " " + item.LastModified, Theme.PathFont, pathBrush, (float)bounds.Width - lastModifiedSize.Width - 5f, titleRect.Y);
+				graphics.DrawString(StudioSR.LastModified + " " + item.LastModified, Theme.PathFont, pathBrush, bounds.Width - lastModifiedSize.Width - 5f, titleRect.Y);
 			}
 		}
 
@@ -934,9 +933,9 @@ namespace RecentProjects
 						int top = 0;
 						// Item tops are summed from TopIndex because item heights vary; the
 						// scrolled offset of the first visible item is not included.
-						for (int i = base.TopIndex; i < index; i++)
+						for (int i = TopIndex; i < index; i++)
 						{
-							top += MeasureItemSize(i, Width - (base.ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0)).Height;
+							top += MeasureItemSize(i, Width - (ScrollInfo.VScrollVisible ? SystemInformation.VerticalScrollBarWidth : 0)).Height;
 						}
 						if (y < top || y > top + (int)titleSize.Height)
 						{
@@ -965,7 +964,7 @@ namespace RecentProjects
 					if (!File.Exists(item.FullPath))
 					{
 						ServiceManager.Messages.ShowError(null, SR.InvalidRecentFile, item.FullPath);
-						((System.Collections.CollectionBase)Items).RemoveAt(index);
+						Items.RemoveAt(index);
 						if (Items.Count == 0)
 						{
 							Items.Add(new RecentFileItem(StorageType.None, StorageType.None, StudioSR.RecentFilesControl_NoRecentProjects, StudioSR.RecentFilesControl_NoRecentProjectsDescription));
@@ -1034,7 +1033,7 @@ namespace RecentProjects
 		{
 			if (IndexFromPointCustom(e.X, e.Y) == -1)
 			{
-				OnItemClicked(base.SelectedIndex);
+				OnItemClicked(SelectedIndex);
 			}
 			base.OnMouseDoubleClick(e);
 		}
@@ -1107,7 +1106,7 @@ namespace RecentProjects
 			selectionBrush = new SolidBrush(style.SelectionStartColor);
 			// Separator ends take the back color current when the theme is set; a later BackColor
 			// change is not picked up until the theme is reassigned.
-			separatorStartColor = (separatorEndColor = BackColor);
+			separatorStartColor = separatorEndColor = BackColor;
 		}
 
 		private void DrawCategory(Graphics graphics, Guid categoryId, PointF imageLocation, PointF textLocation)
@@ -1175,10 +1174,9 @@ namespace RecentProjects
 				}
 				else
 				{
-					int height = imageHeight;
 					// Height is title plus description plus icon plus 10 and 10 of spacing and 15
 					// more; the placeholder omits the icon and one 10.
-					result.Height = (int)(titleSize.Height + descriptionSize.Height) + height + 10 + 10 + 15;
+					result.Height = (int)(titleSize.Height + descriptionSize.Height) + imageHeight + 10 + 10 + 15;
 				}
 				result.Width = (int)Math.Max(titleSize.Width, descriptionSize.Width) + 10;
 			}
@@ -1196,7 +1194,7 @@ namespace RecentProjects
 				// Each item's width needs either the last-modified text or two labels, two icons,
 				// the arrow and four spacings, whichever is wider, plus room for a scrollbar
 				// thumb; the widest over all items wins.
-				minimalSize = new Size(Math.Max((int)(lastModifiedSize.Width + (float)SystemInformation.HorizontalScrollBarThumbWidth), GetLabelWidth(Width, graphics) * 2 + imageWidth * 2 + arrowImage.Width + imageSpacing * 4 + 10 + SystemInformation.HorizontalScrollBarThumbWidth), MinimumSize.Height);
+				minimalSize = new Size(Math.Max((int)(lastModifiedSize.Width + SystemInformation.HorizontalScrollBarThumbWidth), GetLabelWidth(Width, graphics) * 2 + imageWidth * 2 + arrowImage.Width + imageSpacing * 4 + 10 + SystemInformation.HorizontalScrollBarThumbWidth), MinimumSize.Height);
 				if (maxWidth < minimalSize.Width)
 				{
 					maxWidth = minimalSize.Width;
@@ -1247,20 +1245,20 @@ namespace RecentProjects
 					RecentFileItem item = LoadFileInfo(path);
 					if (item != null)
 					{
-						base.Items.Add(item);
+						Items.Add(item);
 						// maxItemsCount only counts files that loaded successfully, so unreadable
 						// recent files do not use up slots; with a value of 0 or less the count
 						// never matches and every file is loaded.
-						if (base.Items.Count == maxItemsCount)
+						if (Items.Count == maxItemsCount)
 						{
 							break;
 						}
 					}
 				}
 			}
-			if (base.Items.Count == 0)
+			if (Items.Count == 0)
 			{
-				base.Items.Add(new RecentFileItem(StorageType.None, StorageType.None, StudioSR.RecentFilesControl_NoRecentProjects, StudioSR.RecentFilesControl_NoRecentProjectsDescription));
+				Items.Add(new RecentFileItem(StorageType.None, StorageType.None, StudioSR.RecentFilesControl_NoRecentProjects, StudioSR.RecentFilesControl_NoRecentProjectsDescription));
 			}
 		}
 
@@ -1309,7 +1307,7 @@ namespace RecentProjects
 
 		private void Reload()
 		{
-			((System.Collections.CollectionBase)Items).Clear();
+			Items.Clear();
 			LoadRecentFiles();
 		}
 

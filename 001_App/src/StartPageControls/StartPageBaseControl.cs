@@ -14,9 +14,9 @@ namespace StartPageControls
 {
     internal abstract class StartPageBaseControl : ToolWindowControl
     {
-        private static System.Drawing.Point captionOffset = new System.Drawing.Point(0, 14);
+        private static Point captionOffset = new Point(0, 14);
         private static Bitmap headerBitmap;
-        private static Bitmap footerBitmap;//footer
+        private static Bitmap footerBitmap;
         private static Bitmap groupBoxBitmap;
         private static SolidBrush backBrush;
         private static SolidBrush captionBrush;
@@ -365,24 +365,24 @@ namespace StartPageControls
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
 
-            HyperlinkLabel btnHelp = new HyperlinkLabel();
+            HyperlinkLabel label = new HyperlinkLabel();
             Bitmap bitmap = MiscUtils.GetBitmap(assembly, imageName);
             if (bitmap != null)
             {
-                btnHelp.Image = bitmap;
+                label.Image = bitmap;
             }
             bitmap = MiscUtils.GetBitmap(assembly, hoverImageName);
             if (bitmap != null)
             {
-                btnHelp.HoverImage = bitmap;
+                label.HoverImage = bitmap;
             }
-            btnHelp.Url = url;
-            btnHelp.Left = left;
-            btnHelp.Top = top;
-            btnHelp.Anchor = anchor;
-            btnHelp.BackColor = Color.Transparent;
+            label.Url = url;
+            label.Left = left;
+            label.Top = top;
+            label.Anchor = anchor;
+            label.BackColor = Color.Transparent;
 
-            return btnHelp;
+            return label;
         }
 
         public static bool HandleFramePaint(ContentFrame frame, ref Message m)
@@ -485,9 +485,9 @@ namespace StartPageControls
                     int oldWidth = frame.Width;
                     int oldHeight = frame.Height;
                     int newWidth = m.LParam.ToInt32() & 0xFFFF;
-                    int newHight = m.LParam.ToInt32() >> 16;
+                    int newHeight = m.LParam.ToInt32() >> 16;
                     int deltaWidth = Math.Abs(oldWidth - newWidth) + borderWidth;
-                    int deltaHeight = Math.Abs(oldHeight - newHight) +
+                    int deltaHeight = Math.Abs(oldHeight - newHeight) +
                         Math.Max(captionHeight, bottomBorderHeight);
                     frame.Invalidate(
                         new Rectangle(oldWidth - deltaWidth, 0, deltaWidth, oldHeight));
