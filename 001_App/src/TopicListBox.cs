@@ -214,11 +214,7 @@ internal sealed class TopicListBox : OwnerDrawListBase, IRecentFilesView
   }
 
   private void InitializeTopics() {
-    string resName = "DocumentationTopics.xml";
-    
-    System.IO.Stream stream = null;
-    if (!String.IsNullOrEmpty(resName))
-      stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream(resName);
+    System.IO.Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("DocumentationTopics.xml");
     
     if (stream == null) {
       Items.Add(new HelpTopic("Error on loading documentation topics", ServiceManager.Shell.ProductInfo.GetString(ProductInfoString.Caption), "No topics found.", -1));

@@ -147,8 +147,7 @@ namespace App.StartPage
 				Rectangle rect = Rectangle.Empty;
 				if (UnsafeNativeMethods.GetUpdateRect(this.Handle, ref rect, 0) != 0)
 				{
-					NativeMethods.PAINTSTRUCT ps;
-					ps = new NativeMethods.PAINTSTRUCT();
+					NativeMethods.PAINTSTRUCT ps = new NativeMethods.PAINTSTRUCT();
 					IntPtr hDC = UnsafeNativeMethods.BeginPaint(this.Handle, ref ps);
 					if (hDC != IntPtr.Zero)
 					{
